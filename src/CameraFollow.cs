@@ -1,0 +1,55 @@
+using UnityEngine;
+
+public class CameraFollow : MonoBehaviour {
+
+
+	private Camera camera;
+	public Transform following;
+
+	public float maxFieldView = 66;
+	public float minFieldView = 30;
+	public float distanceToStartScale = 30;
+
+	// Use this for initialization
+	void Start () {
+		camera = GetComponent<Camera>();
+		Debug.Log ("pixel width: " + camera.pixelWidth);
+		Debug.Log ("pixel height: " + camera.pixelHeight);
+		Vector3 fv = camera.WorldToViewportPoint(following.position);
+		Debug.Log ("x " + fv.x + " y " + fv.y + " z " + fv.z);
+
+		Vector3 vp = new Vector3(fv.x, fv.y, fv.z);
+		Vector3 worldPoint = camera.ViewportToWorldPoint(vp);
+		transform.LookAt(worldPoint);
+	}
+
+	void Update () {
+		
+		Vector3 fv = camera.WorldToViewportPoint(following.position);
+		float yOffset = 0;
+		float xOffset = 0;
+		float zOffset = 0;
+		if (fv.y > 0.7f) {
+			yOffset = fv.y - 0.7f;
+		} else if (fv.y < 0.3f) {
+			yOffset = fv.y - 0.3f;
+		}
+
+		if (fv.x > 0.6f) {
+			xOffset = fv.x - 0.6f;
+		} else if (fv.x < 0.4f) {
+			xOffset = fv.y - 0.4f;
+		}
+
+		Vector3 vp = new Vector3(fv.x, 0.5f + yOffset, fv.z);
+		Vector3 worldPoint = camera.ViewportToWorldPoint(vp);
+		transform.LookAt(worldPoint);
+
+		Vector3 dis = transform.position - following.position;
+		float distance = dis.magnitude;
+
+		float fieldView = Mathf.Lerp (minFieldView, maxFieldView, distanceToStartScale / distance);
+		camera.fieldOfView = fieldView;
+	}
+
+}
