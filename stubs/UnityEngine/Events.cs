@@ -1,0 +1,45 @@
+// Part of the Unity engine's stand-in: UnityAction and UnityEvent (runtime listeners).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
+	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
+
+	public abstract class UnityEventBase
+	{
+		internal readonly List<Delegate> calls = new List<Delegate>();
+		public void RemoveAllListeners() => calls.Clear();
+	}
+
+	public class UnityEvent : UnityEventBase
+	{
+		public void AddListener(UnityAction call) => calls.Add(call);
+		public void RemoveListener(UnityAction call) => calls.Remove(call);
+		public void Invoke() { foreach (UnityAction c in calls.ToArray()) c(); }
+	}
+
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) => calls.Add(call);
+		public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> c in calls.ToArray()) c(arg0); }
+	}
+
+	public class UnityEvent<T0, T1> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
+		public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
+		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> c in calls.ToArray()) c(arg0, arg1); }
+	}
+
+	public class UnityEvent<T0, T1, T2> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0, T1, T2> call) => calls.Add(call);
+		public void RemoveListener(UnityAction<T0, T1, T2> call) => calls.Remove(call);
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> c in calls.ToArray()) c(arg0, arg1, arg2); }
+	}
+}
