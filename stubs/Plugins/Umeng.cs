@@ -1,0 +1,18 @@
+// Stands in for the Umeng analytics SDK (Umeng.Analytics, Umeng.GA): each call is only logged.
+using UnityEngine;
+
+namespace Umeng
+{
+	public static class Analytics
+	{
+		public static void StartWithAppKeyAndChannelId(string appKey, string channelId) { Debug.Log("Umeng.Analytics.StartWithAppKeyAndChannelId " + appKey + " " + channelId); }
+		public static void onPause() { Debug.Log("Umeng.Analytics.onPause"); }
+		public static void onResume() { Debug.Log("Umeng.Analytics.onResume"); }
+		public static void onKillProcess() { Debug.Log("Umeng.Analytics.onKillProcess"); }
+	}
+
+	public static class GA
+	{
+		public static void StartLevel(string level) { Debug.Log("Umeng.GA.StartLevel " + level); }
+	}
+}
