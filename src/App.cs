@@ -78,6 +78,10 @@ public class App
 
 
 	public static string JL_FTP_ADDRESS = "ftp://192.168.1.1/";
+	public static string JL_DATA_ADDRESS = "192.168.1.1";
+	public static int JL_DATA_PORT = 5013;
+	public static string REALTEK_DATA_ADDRESS = "192.168.0.213";
+	public static int REALTEK_DATA_PORT = 8888;
 	public static string JL_FTP_USER = "FTPX";
 	public static string JL_FTP_PASS = "<ftp-password>";
 }

@@ -351,7 +351,7 @@ public class ControlController : MonoBehaviour
         if (focus)
         {
             DetectHardware();
-            if (App.hardware != HardwardType.UnKnown)
+            if (App.hardware != HardwardType.Unknown)
                 Connect(App.hardware);
         }
     }
@@ -424,7 +424,7 @@ public class ControlController : MonoBehaviour
             if (protocolController == null)
             {
                 GameObject obj2 = Instantiate(jieLiProtocolObj) as GameObject;
-                JL_SYSAREN_Controller jl = obj2.GetComponent<JL_SYSAREN_Controller>();
+                MELVATIA_SYSAREN_Controller jl = obj2.GetComponent<MELVATIA_SYSAREN_Controller>();
                 jl.leftJoystick = leftJoystick;
                 jl.rightJoystick = rightJoystick;
                 jl.recodingGroup = recodingGroup;
@@ -639,9 +639,9 @@ public class ControlController : MonoBehaviour
             controlWrapper.gameObject.SetActive(true);
             showHideButton.GetComponentInChildren<Text>().text = "On";
 
-            if (protocolController is JL_SYSAREN_Controller)
+            if (protocolController is MELVATIA_SYSAREN_Controller)
             {
-                JL_SYSAREN_Controller jl = protocolController as JL_SYSAREN_Controller;
+                MELVATIA_SYSAREN_Controller jl = protocolController as MELVATIA_SYSAREN_Controller;
                 jl.pause = false;
             }
             else if (protocolController is Realtek_SYSAREN_Controller)
@@ -657,9 +657,9 @@ public class ControlController : MonoBehaviour
             hideCoroutine = StartCoroutine(ScheduleHideViews());
             showHideButton.GetComponentInChildren<Text>().text = "Off";
 
-			if(protocolController is JL_SYSAREN_Controller)
+			if(protocolController is MELVATIA_SYSAREN_Controller)
 			{
-				JL_SYSAREN_Controller jl = protocolController as JL_SYSAREN_Controller;
+				MELVATIA_SYSAREN_Controller jl = protocolController as MELVATIA_SYSAREN_Controller;
 				jl.pause = true;
 			}
             else if (protocolController is Realtek_SYSAREN_Controller)

@@ -38,6 +38,7 @@ public class CustomDataClient : MonoBehaviour {
 
     private void OnDisable () {
         isStared = false;
+        RunningFlag = false;
         Debug.Log ("多线程停止退出");
     }
 
@@ -64,9 +65,9 @@ public class CustomDataClient : MonoBehaviour {
 
     public void InitSocket () {
         if (App.hardware == HardwardType.JieLi) {
-            endPoint = new IPEndPoint (IPAddress.Parse ("192.168.1.1"), 5013);
+            endPoint = new IPEndPoint (IPAddress.Parse (App.JL_DATA_ADDRESS), App.JL_DATA_PORT);
         } else if (App.hardware == HardwardType.Realtek) {
-            endPoint = new IPEndPoint (IPAddress.Parse ("192.168.0.213"), 8888);
+            endPoint = new IPEndPoint (IPAddress.Parse (App.REALTEK_DATA_ADDRESS), App.REALTEK_DATA_PORT);
         } else {
             return;
         }

@@ -390,6 +390,39 @@ public class JLRemoteDevice : MonoBehaviour
 	public bool IsRecording { get { return JLBridge.IsRecording(); } }
     #endregion
 
+	#region 设备回调
+
+	/// <summary>
+	/// Called by the native library when the client has connected to device.
+	/// </summary>
+	public void OnConnect() {
+		isConnected = true;
+		onConnect.Invoke ();
+	}
+
+	/// <summary>
+	/// Called by the native library with a JLMessage as json, first handed to the callback waiting for it.
+	/// </summary>
+	public void OnReceive(string json) {
+		JLMessage msg = JsonUtility.FromJson<JLMessage> (json);
+		Finished callback;
+		if (callbacks.TryGetValue (msg.name, out callback)) {
+			callbacks.Remove (msg.name);
+			callback (msg);
+		}
+		onReceive.Invoke (msg);
+	}
+
+	public void OnError(string error) {
+		onError.Invoke (error);
+	}
+
+	public void OnTakePhoto(string path) {
+		Debug.Log ("OnTakePhoto " + path);
+		onTakePhoto.Invoke ();
+	}
+	#endregion
+
     /// <summary>
     /// Obtains the media path if not exist create a new directory.
     /// </summary><returns>The media path.</returns>

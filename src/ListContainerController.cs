@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using SimpleJSON;
 using System.Security.Cryptography;
-using Nat;
 using System.IO;
 using UnityEngine.Events;
 using System;
@@ -119,7 +117,7 @@ public class ListContainerController : MonoBehaviour {
 		string path = paths [index];
 		string convertedPath = string.Empty;
 		if (path.ToLower ().EndsWith ("jpg") || path.ToLower ().EndsWith ("png")) {
-			if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Camera) {
+			if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Phone) {
 				convertedPath = path;
 			} else {
 				//sdcard
@@ -129,7 +127,7 @@ public class ListContainerController : MonoBehaviour {
 		} else if (path.ToLower ().EndsWith ("avi") || path.ToLower ().EndsWith ("mp4")) {
             string videoFilename = getFileName(path);
             string folder = getFileFolder(path);
-            if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Camera) {
+            if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Phone) {
 				folder = folder + "/preview/" + videoFilename + ".jpg";
 			} else {
 				folder = mediaBrowserController.previewPath + "/" + videoFilename + ".jpg";
@@ -167,7 +165,7 @@ public class ListContainerController : MonoBehaviour {
 			if (name.ToLower ().EndsWith ("avi") || name.ToLower().EndsWith("mp4")) {
 				Debug.Log ("播放视频 " + name);
 
-                if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Camera) {
+                if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Phone) {
 					//camera
 					videoPlayerController.SetVideoPath (name);
                     //覆盖删除方法，删除后刷新列表
@@ -287,7 +285,7 @@ public class ListContainerController : MonoBehaviour {
     /// <param name="filePath"></param>
     public void DeleteFile(string filePath)
     {
-        if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Camera)
+        if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.Phone)
         {
             //从cache删除
             foreach (string path in paths)

@@ -10,6 +10,11 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
     public Joystick leftJoystick;
     public Joystick rightJoystick;
     public GameObject toastPrefab;
+    public string controlScene;
+    public bool isDefaultVGA;
+    public byte HEAD = 0x66;
+    public byte END = 0x99;
+    public bool isDefaultLowSpeed;
 
     public Vector2 leftJoystickPostion;
     public Vector3 rightJoystickPostion;
@@ -190,6 +195,8 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
         Umeng.GA.StartLevel("VGA模式");
         remoteDevice = JLRemoteDevice.GetInstance();
         protocol = SYSAREN_Protocol.Instance;
+        protocol.HEAD = HEAD;
+        protocol.END = END;
         Debug.Log("persistentDataPath " + Application.persistentDataPath);
         Debug.Log(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
         remoteDevice.onTakePhoto.AddListener(() =>

@@ -110,6 +110,7 @@ public class NativeHelper : MonoBehaviour
 
 	static void Native_ExportImage(string filePath)
 	{
+		GetJavaClass().CallStatic("exportImage", new object[] { filePath });
 	}
 
 	static string Native_GetMaxCpuFreq()
@@ -152,6 +153,7 @@ public class NativeHelper : MonoBehaviour
 
 	static void Native_ExportVideo(string filePath)
 	{
+		GetJavaClass().CallStatic("exportVideo", new object[] { filePath });
 	}
 
 

@@ -85,7 +85,7 @@ public class NotificationCenter
     /// </summary>
     /// <param name="name">事件名称</param>
     /// <param name="data">数据</param>
-    public void Post(String name , System.Object data)
+    public void Post(String name , System.Object data = null)
     {
         if (dicts.ContainsKey(name))
         {

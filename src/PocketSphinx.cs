@@ -49,7 +49,7 @@ public class PocketSphinx : MonoBehaviour
 
 	private void sphinx_cancel()
 	{
-		bridge.Call("call");
+		bridge.Call("cancel");
 	}
 
 	//-----------------Static methods------------------	

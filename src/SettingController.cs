@@ -195,7 +195,7 @@ public class SettingController : MonoBehaviour {
 			sizeMode = JLCommon.ARGS_RT_STREAM_VGA;
 			Debug.Log ("选择VGA");
 		} else if (toggle720.isOn) {
-			sizeMode = JLCommon.ARGS_RT_STREAM_OPEN_HD;
+			sizeMode = JLCommon.ARGS_RT_STREAM_720P;
 			Debug.Log ("选择HD");
 		}
 			

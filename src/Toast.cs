@@ -19,7 +19,7 @@ public class Toast : MonoBehaviour {
 	void Update () {
 	
 	}
-    public void Show(float duration)
+    public void Show(float duration = 1f)
     {
         gameObject.SetActive(true);
         Transform canvas = GameObject.Find("Canvas").GetComponent<Transform>();
@@ -41,7 +41,7 @@ public class Toast : MonoBehaviour {
         NotificationCenter.Instance.Post("OnToastHide");
     }
 
-    public static void ShowToast(string text, float duration)
+    public static void ShowToast(string text, float duration = 1f)
     {
         ToastManager.Instance.EnqueueToast(text, duration);
     }
