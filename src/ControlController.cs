@@ -190,6 +190,14 @@ public class ControlController : MonoBehaviour
                 }
 
             });
+
+        previewButton.onClick.AddListener(delegate
+            {
+                if (protocolController != null)
+                {
+                    protocolController.OnPreviewClick(previewButton);
+                }
+            });
         
         
 

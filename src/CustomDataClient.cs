@@ -43,7 +43,7 @@ public class CustomDataClient : MonoBehaviour {
     }
 
     private void newThread () {
-        while (isStared) {
+        while (isStared && androidThread == Thread.CurrentThread) {
             Thread.Sleep ((int) (duration * 1000.0f));
             if (isInited && !pause) {
                 byte [] bytes = Encoding.Default.GetBytes (data);

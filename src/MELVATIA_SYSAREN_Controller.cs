@@ -214,13 +214,7 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
             dataClient.InitSocket();
         }
 
-        remoteDevice.onConnect.AddListener(() =>
-        {
-            remoteDevice.GetSDCardState(msg =>
-            {
-            });
-            dataClient.InitSocket();
-        });
+        remoteDevice.onConnect.AddListener(OnDeviceConnect);
 
         remoteDevice.onError.AddListener(error =>
         {
@@ -429,6 +423,14 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
         }
     }
 
+    private void OnDeviceConnect()
+    {
+        remoteDevice.GetSDCardState(msg =>
+        {
+        });
+        dataClient.InitSocket();
+    }
+
     private void SetupPocketSphinx()
     {
         pocketSphinx = PocketSphinx.Instance;
@@ -554,6 +556,7 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
     private void OnDisable()
     {
         uiState.Save();
+        remoteDevice.onConnect.RemoveListener(OnDeviceConnect);
 
         pocketSphinx.onParticalResult.RemoveListener(OnSphinxParticalResult);
         pocketSphinx.onResult.RemoveListener(OnSphinxResult);
