@@ -673,7 +673,7 @@ public class ControlController : MonoBehaviour
             else if (protocolController is Realtek_SYSAREN_Controller)
             {
                 Realtek_SYSAREN_Controller rk = protocolController as Realtek_SYSAREN_Controller;
-                rk.pause = false;
+                rk.pause = true;
             }
         }
 
