@@ -170,6 +170,7 @@ public class RealtekTests : IDisposable
 		var jpg = Assert.Single(Directory.GetFiles(device.GetMediaPath(), "*.jpg"));
 		Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(jpg).Take(2));
 
+		Assert.True(EngineHost.RunUntil(() => (bool)typeof(Realtek_SYSAREN_Controller).GetField("isSDCardOnline", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(rk)));
 		Tap(cc.recordButton);
 		EngineHost.Run(2.1f);
 		Assert.True(cc.recodingGroup.activeSelf);
