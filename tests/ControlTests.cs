@@ -32,15 +32,6 @@ public class ControlTests : IDisposable
 		Heard(0.1f);
 	}
 
-	// A button with its icon and label.
-	static Button Btn(string name, Transform parent)
-	{
-		var go = Scene.Object(name, parent, typeof(Image), typeof(Button));
-		Scene.Object("Icon", go.transform, typeof(Image));
-		Scene.Object("Label", go.transform, typeof(Text));
-		return go.GetComponent<Button>();
-	}
-
 	// The Control scene loaded on a JieLi Wi-Fi (setup runs on the fresh player first): the screen, its parts and the JieLi prefabs.
 	void Enter(bool verify = false, Action setup = null)
 	{
@@ -92,14 +83,8 @@ public class ControlTests : IDisposable
 		cc.topBarGroup = Scene.Object("topBarGroup", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
 		foreach (var f in typeof(ControlController).GetFields())
 			if (f.FieldType == typeof(Button))
-				f.SetValue(cc, Btn(f.Name, f.Name == "showHideButton" ? cc.topBarGroup.transform : go.transform));
-		Joystick Stick(string name)
-		{
-			var s = Scene.Object(name, go.transform, typeof(Image));
-			Scene.Object("Circle", Scene.Object("JoystickKnob", s.transform, typeof(Image)).transform, typeof(Image));
-			return s.AddComponent<Joystick>();
-		}
-		(cc.leftJoystick, cc.rightJoystick) = (Stick("leftJoystick"), Stick("rightJoystick"));
+				f.SetValue(cc, Scene.Button(f.Name, f.Name == "showHideButton" ? cc.topBarGroup.transform : go.transform));
+		(cc.leftJoystick, cc.rightJoystick) = (Scene.Stick("leftJoystick", go.transform), Scene.Stick("rightJoystick", go.transform));
 		cc.recodingGroup = Scene.Object("recodingGroup", go.transform, typeof(RecordGroup));
 		cc.dirJoystickGroup = Scene.Object("dirJoystickGroup", go.transform, typeof(CanvasGroup));
 		cc.uiLineRenderer = Scene.Object("uiLineRenderer", go.transform, typeof(UILineRenderer)).GetComponent<UILineRenderer>();

@@ -50,13 +50,6 @@ public class HDControlTests
 		return go;
 	}
 
-	static Joystick Stick(Transform parent)
-	{
-		var go = Scene.Object("Stick", parent, typeof(Image));
-		Scene.Object("Circle", Scene.Object("JoystickKnob", go.transform, typeof(Image)).transform, typeof(Image));
-		return go.AddComponent<Joystick>();
-	}
-
 	// The HD control scene on the camera's Wi-Fi: its device, protocol-controller and live-view prefabs are inactive templates.
 	static HDControlController HD()
 	{
@@ -73,8 +66,8 @@ public class HDControlTests
 		hd.jieLiDeviceObj = Prefab(prefabs.transform, typeof(JLRemoteDevice));
 		hd.jieLiProtocolObj = Prefab(prefabs.transform, typeof(NativeHelper), typeof(HD_SYSAREN_Controller));
 		hd.jieLiRTViewObj = Prefab(prefabs.transform, typeof(JLRTPlayControl));
-		hd.leftJoystick = Stick(go.transform);
-		hd.rightJoystick = Stick(go.transform);
+		hd.leftJoystick = Scene.Stick("leftJoystick", go.transform);
+		hd.rightJoystick = Scene.Stick("rightJoystick", go.transform);
 		hd.littleDrone = Scene.Object("littleDrone", go.transform, typeof(Image), typeof(MoveOnPath)).GetComponent<Image>();
 		hd.cardRecodingGroup = Scene.Object("cardRecodingGroup", go.transform, typeof(RecordGroup));
 		hd.cardRecodingGroup.SetActive(false);

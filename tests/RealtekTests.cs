@@ -63,19 +63,8 @@ public class RealtekTests : IDisposable
 		(cc.realtekDeviceObj, cc.realtekprotocolObj, cc.realtekRTViewObj) = (dev, proto, view);
 		cc.jieLiDeviceObj = Scene.Object("JLDevice", prefabs.transform, typeof(NativeHelper), typeof(JLRemoteDevice));
 		foreach (var f in typeof(ControlController).GetFields().Where(f => f.FieldType == typeof(Button)))
-		{
-			var b = Scene.Object(f.Name, go.transform, typeof(Image), typeof(Button));
-			Scene.Object("Icon", b.transform, typeof(Image));
-			Scene.Object("Label", b.transform, typeof(Text));
-			f.SetValue(cc, b.GetComponent<Button>());
-		}
-		Joystick Stick(string name)
-		{
-			var s = Scene.Object(name, go.transform, typeof(Image));
-			Scene.Object("Circle", Scene.Object("JoystickKnob", s.transform, typeof(Image)).transform, typeof(Image));
-			return s.AddComponent<Joystick>();
-		}
-		(cc.leftJoystick, cc.rightJoystick) = (Stick("leftJoystick"), Stick("rightJoystick"));
+			f.SetValue(cc, Scene.Button(f.Name, go.transform));
+		(cc.leftJoystick, cc.rightJoystick) = (Scene.Stick("leftJoystick", go.transform), Scene.Stick("rightJoystick", go.transform));
 		cc.recodingGroup = Scene.Object("recodingGroup", go.transform, typeof(RecordGroup));
 		cc.dirJoystickGroup = Scene.Object("dirJoystickGroup", go.transform, typeof(CanvasGroup));
 		cc.uiLineRenderer = Scene.Object("uiLineRenderer", go.transform, typeof(UILineRenderer)).GetComponent<UILineRenderer>();

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -39,6 +40,23 @@ public static class Scene
 			Fill(go.AddComponent(type));
 		go.SetActive(true);
 		return go;
+	}
+
+	/// A button as the screens hold it: its image, an icon and a label.
+	public static Button Button(string name, Transform parent)
+	{
+		var go = Object(name, parent, typeof(Image), typeof(Button));
+		Object("Icon", go.transform, typeof(Image));
+		Object("Label", go.transform, typeof(Text));
+		return go.GetComponent<Button>();
+	}
+
+	/// A stick as the screens hold it: its image, the knob and the knob's circle.
+	public static Joystick Stick(string name, Transform parent)
+	{
+		var go = Object(name, parent, typeof(Image));
+		Object("Circle", Object("JoystickKnob", go.transform, typeof(Image)).transform, typeof(Image));
+		return go.AddComponent<Joystick>();
 	}
 
 	/// Gives each empty public or [SerializeField] field of c (except those named in skip) what a prefab holds: a GameObject or
