@@ -579,9 +579,13 @@ public class ControlController : MonoBehaviour
 
     public void ShowWifiWarnningDialog()
     {
+        wifiWarnnigDialog.SetActive(true);
+        wifiDialogShown = true;
     }
     public void HideWifiWarnningDialog()
     {
+        wifiWarnnigDialog.SetActive(false);
+        wifiDialogShown = false;
     }
 
     IEnumerator ReConnectRealteck()

@@ -504,10 +504,14 @@ public class HDControlController : MonoBehaviour
 
     public void ShowWifiWarnningDialog()
     {
+        wifiWarnnigDialog.SetActive(true);
+        wifiDialogShown = true;
     }
 
     public void HideWifiWarnningDialog()
     {
+        wifiWarnnigDialog.SetActive(false);
+        wifiDialogShown = false;
     }
 
     public void OnNetworkStateChanged()

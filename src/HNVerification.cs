@@ -172,6 +172,7 @@ public class HNVerification : MonoBehaviour {
 
         if (m_OnVerifySucess != null) {
             Debug.Log ("验证成功！");
+            m_OnVerifySucess.Invoke ();
         }
 if(Time.time-cost<=1){
                   cost = Time.time;

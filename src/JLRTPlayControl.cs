@@ -15,6 +15,11 @@ public class JLRTPlayControl : MonoBehaviour
 
     public OnRTStreamOpenedEvent onRTStreamOpened = new OnRTStreamOpenedEvent();
 
+    [System.Serializable]
+    public class OnRTStreamClosedEvent : UnityEvent { }
+
+    public OnRTStreamClosedEvent onRTStreamClosed = new OnRTStreamClosedEvent();
+
     public JLRemoteDevice remoteDevice;
 
     public UnityEngine.UI.Text fpsText;
@@ -158,6 +163,7 @@ public class JLRTPlayControl : MonoBehaviour
     {
         isRTStreamOpened = false;
         remoteDevice.SetRTPlayOn(false);
+        onRTStreamClosed.Invoke();
     }
 
     public void StartRTPlay()

@@ -911,6 +911,7 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
 
     public void ShowToast(string text)
     {
+        Toast.ShowToast(text);
     }
 
     public void OnRecordError(int state, string text)

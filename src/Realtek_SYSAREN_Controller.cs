@@ -755,14 +755,17 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 
 	public void ShowStartRecordToast()
 	{
+		ShowToast(I18n.Instance.s("StartRecord"));
 	}
 
 	public void ShowStopRecordToast()
 	{
+		ShowToast(I18n.Instance.s("StopRecord"));
 	}
 
 	public void ShowToast(string text)
 	{
+		Toast.ShowToast(text);
 	}
 
 	public void OnRecordError(int state, string text)

@@ -63,9 +63,7 @@ public class ControlTests : IDisposable
 	{
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		var toast = Scene.Object("Toast", prefabs.transform, typeof(Toast));
-		Scene.Object("Text", toast.transform, typeof(Text));
-		Scene.Object("ToastManager", null, typeof(ToastManager)).GetComponent<ToastManager>().toastPrefab = toast;
+		var toast = Scene.ToastPrefab(prefabs.transform);
 		var dev = Scene.Object("JLDevice", prefabs.transform, typeof(NativeHelper), typeof(JLRemoteDevice));
 		dev.GetComponent<JLRemoteDevice>().allowVerifyDevice = verify;
 		var proto = Scene.Object("JLProtocol", prefabs.transform, typeof(NativeHelper));
@@ -118,7 +116,7 @@ public class ControlTests : IDisposable
 
 	static void Tap(Button b) => b.onClick.Invoke();
 	static string Label(Button b) => b.GetComponentInChildren<Text>().text;
-	static string[] Toasts() => GameObject.Find("Canvas").GetComponentsInChildren<Toast>().Select(t => t.GetComponentInChildren<Text>().text).ToArray();
+	static string[] Toasts() => Scene.Toasts();
 	static Vector2 Pos(GameObject go) => ((RectTransform)go.transform).anchoredPosition;
 
 	[Fact] // job 1: entering wires the JieLi parts, connects, asks the statuses, verifies and sends the SYSAREN frame
@@ -251,6 +249,7 @@ public class ControlTests : IDisposable
 		EngineHost.Run(0.2f);
 		Assert.False(JLCamera.CardRecording || cc.recodingGroup.activeSelf);
 		Assert.True(File.Exists(Path.Combine(JLCamera.DcimFolder, "VID_0001.AVI")));
+		Assert.True(EngineHost.RunUntil(() => Toasts().Contains(I18n.Instance.s("SDCardStopRecord"))));
 
 		Enter();
 		Tap(cc.recordButton);

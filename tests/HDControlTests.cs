@@ -58,6 +58,7 @@ public class HDControlTests
 		Phone.WifiSSID = "wifi_camera_01";
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
+		Scene.ToastPrefab(prefabs.transform);
 		var go = new GameObject("HDControl");
 		go.SetActive(false);
 		go.transform.SetParent(canvas);
@@ -73,6 +74,7 @@ public class HDControlTests
 		hd.cardRecodingGroup.SetActive(false);
 		Scene.Fill(hd);
 		hd.dataClient.data = ""; // as Unity loads a serialized string
+		hd.realtekWifiName = "ipcam"; // as the start screens hold it
 		foreach (var b in typeof(HDControlController).GetFields().Select(f => f.GetValue(hd)).OfType<Button>())
 			Scene.Object("icon", b.gameObject.AddComponent<Image>().transform, typeof(Image), typeof(Text));
 		go.SetActive(true);
@@ -126,6 +128,16 @@ public class HDControlTests
 		hd.OnFullReturnButtonClick();
 		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
+
+		Phone.WifiSSID = "HomeNet";
+		EngineHost.Run(0.1f);
+		Assert.True(hd.wifiWarnnigDialog.activeSelf);
+		JLCamera.Drop("lost");
+		EngineHost.Frame();
+		Phone.WifiSSID = "wifi_camera_01";
+		EngineHost.Run(0.1f);
+		Assert.True(JLRemoteDevice.GetInstance().isConnected);
+		Assert.False(hd.wifiWarnnigDialog.activeSelf);
 		hd.transform.parent.gameObject.SetActive(false);
 	}
 
@@ -145,6 +157,7 @@ public class HDControlTests
 			b.gameObject.AddComponent<Text>();
 		device.onReceive.AddListener(v.OnReceive);
 		v.rtPlayControl.onRTStreamOpened.AddListener(v.OnRTPlayOpen);
+		v.rtPlayControl.onRTStreamClosed.AddListener(v.OnRTPlayClose);
 		go.SetActive(true);
 		var rt = v.rtPlayControl;
 		Assert.True(EngineHost.RunUntil(() => rt.IsRTStreamOpened));
@@ -152,6 +165,7 @@ public class HDControlTests
 		Assert.Equal("关闭", Label(v.startButton));
 		v.OnStartButtonTouched();
 		Assert.False(JLCamera.RTPlayOn || rt.IsRTStreamOpened);
+		Assert.Equal("打开", Label(v.startButton));
 		v.OnStartButtonTouched();
 		Assert.True(EngineHost.RunUntil(() => rt.IsRTStreamOpened && JLCamera.RTPlayOn));
 
@@ -183,9 +197,10 @@ public class HDControlTests
 		Scene.Reset();
 		App.hardware = HardwardType.JieLi;
 		App.isVerficationOK = false;
-		bool posted = false;
+		bool posted = false, raised = false;
 		NotificationCenter.Instance.AddObserver("HNVerification", (n, d) => posted = true);
 		var go = Scene.Object("HNVerification", null, typeof(HNVerification));
+		go.GetComponent<HNVerification>().m_OnVerifySucess.AddListener(() => raised = true);
 		go.GetComponent<HNVerification>().dataClient.pause = true;
 		EngineHost.Run(1.1f);
 		var aa = Next(cam, 0xAA);
@@ -196,10 +211,10 @@ public class HDControlTests
 		cam.Send(new byte[] { 0xAA }.Concat(check.Reverse()).ToArray(), 11);
 		cam.Send(new byte[] { 0xBB }.Concat(new Cipher(0xa1, 0xc5).Encrypt(secret)).ToArray(), 11);
 		Assert.Equal(new byte[] { 0xBB }.Concat(secret), Next(cam, 0xBB));
-		Assert.False(App.isVerficationOK || posted);
+		Assert.False(App.isVerficationOK || posted || raised);
 
 		cam.Send(new byte[] { 0xAA }.Concat(check).ToArray(), 11);
-		Assert.True(EngineHost.RunUntil(() => App.isVerficationOK && posted));
+		Assert.True(EngineHost.RunUntil(() => App.isVerficationOK && posted && raised));
 		Drain(cam);
 		EngineHost.Run(0.2f);
 		Assert.Equal(0, Drain(cam));

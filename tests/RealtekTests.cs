@@ -44,8 +44,7 @@ public class RealtekTests : IDisposable
 		var canvas = Fresh();
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		var toast = Scene.Object("Toast", prefabs.transform, typeof(Toast));
-		Scene.Object("Text", toast.transform, typeof(Text));
+		var toast = Scene.ToastPrefab(prefabs.transform);
 		var dev = Scene.Object("RKDevice", prefabs.transform, typeof(RealtekRemoteDevice));
 		dev.GetComponent<RealtekRemoteDevice>().urlBase = camera.UrlBase;
 		var proto = Scene.Object("RKProtocol", prefabs.transform, typeof(NativeHelper));
@@ -95,7 +94,7 @@ public class RealtekTests : IDisposable
 	}
 
 	static string Shown() => string.Join("|", GameObject.Find("Canvas").GetComponentsInChildren<HUD>().Select(h => h.type + " " + h.text.text));
-	static string[] Toasts() => GameObject.Find("Canvas").GetComponentsInChildren<Toast>().Select(t => t.GetComponentInChildren<Text>().text).ToArray();
+	static string[] Toasts() => Scene.Toasts();
 	static void Wait(float seconds) => EngineHost.RunUntil(() => false, seconds);
 	static void Tap(Button b) => b.onClick.Invoke();
 
@@ -187,9 +186,11 @@ public class RealtekTests : IDisposable
 		Enter();
 		Wait(0.5f);
 		Tap(cc.recordButton);
+		EngineHost.Frame();
+		Assert.Equal(new[] { I18n.Instance.s("StartRecord") }, Toasts());
 		Wait(0.5f);
 		Tap(cc.recordButton);
-		Assert.Empty(Toasts());
+		Assert.True(EngineHost.RunUntil(() => Toasts().SequenceEqual(new[] { I18n.Instance.s("StopRecord") })));
 		Assert.Single(Directory.GetFiles(device.GetMediaPath(), "*.avi"));
 	}
 

@@ -59,6 +59,18 @@ public static class Scene
 		return go.AddComponent<Joystick>();
 	}
 
+	/// The toast prefab (a Toast with its label) under prefabs and the ToastManager that shows it, as a screen's scene holds them; returns the prefab.
+	public static GameObject ToastPrefab(Transform prefabs)
+	{
+		var toast = Object("Toast", prefabs, typeof(Toast));
+		Object("Text", toast.transform, typeof(Text));
+		Object("ToastManager", null, typeof(ToastManager)).GetComponent<ToastManager>().toastPrefab = toast;
+		return toast;
+	}
+
+	/// The texts of the toasts on screen.
+	public static string[] Toasts() => GameObject.Find("Canvas").GetComponentsInChildren<Toast>().Select(t => t.GetComponentInChildren<Text>().text).ToArray();
+
 	/// Gives each empty public or [SerializeField] field of c (except those named in skip) what a prefab holds: a GameObject or
 	/// Component field a child named after the field with that component (the app's own ones filled in turn), an event or list field
 	/// a new one. Sprites, textures, clips stay empty. Returns c.
