@@ -15,11 +15,20 @@ public class HD_SYSAREN_Controller : MELVATIA_SYSAREN_Controller
     public Image voiceImg;
 
     private bool cardRecording;
+    private bool sending;
 
+    // The On/Off switch: On also ends a pause, Off stops the frames.
     public bool isSend
     {
-        get { return !pause; }
-        set { pause = !value; }
+        get { return sending; }
+        set { sending = value; pause = !value; }
+    }
+
+    // Hiding, full screen and their return pause or resume the frames, which stay stopped while the switch is Off.
+    public new bool pause
+    {
+        get { return base.pause; }
+        set { base.pause = value || !sending; }
     }
 
     public void OnCardRecordClick(Button button)

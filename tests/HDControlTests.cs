@@ -128,6 +128,12 @@ public class HDControlTests
 		hd.OnFullReturnButtonClick();
 		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
+		EngineHost.Run(0.1f);
+		Drain(cam);
+		Assert.Equal((0, "Off"), (Drain(cam), hd.hideText.text));
+		hd.OnOnOffbuttonClick();
+		EngineHost.Run(0.1f);
+		Assert.Matches("^66( [0-9A-F]{2}){6} 99$", Encoding.Default.GetString(Next(cam, (byte)'6')));
 
 		Phone.WifiSSID = "HomeNet";
 		EngineHost.Run(0.1f);
