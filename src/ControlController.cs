@@ -649,7 +649,7 @@ public class ControlController : MonoBehaviour
             PlayerPrefs.SetInt("hide_control", 0);
             controlWrapper.alpha = 1;
             controlWrapper.gameObject.SetActive(true);
-            showHideButton.GetComponentInChildren<Text>().text = "On";
+            showHideButton.GetComponentInChildren<Text>(true).text = "On";
 
             if (protocolController is MELVATIA_SYSAREN_Controller)
             {
@@ -667,7 +667,7 @@ public class ControlController : MonoBehaviour
             PlayerPrefs.SetInt("hide_control", 1);
             controlWrapper.gameObject.SetActive(false);
             hideCoroutine = StartCoroutine(ScheduleHideViews());
-            showHideButton.GetComponentInChildren<Text>().text = "Off";
+            showHideButton.GetComponentInChildren<Text>(true).text = "Off";
 
 			if(protocolController is MELVATIA_SYSAREN_Controller)
 			{

@@ -1,5 +1,6 @@
 /*
- * Loads the app's scenes and remembers the ones it leaves, so Back returns to the previous one.
+ * Loads the app's scenes and remembers the scene left on every scene change (its own loads and
+ * Application.LoadLevel alike, but not its own Back), so Back returns to the previous one.
  * It lives on an object kept across scenes; Instance creates it when there is none.
  */
 using System.Collections.Generic;
@@ -22,22 +23,34 @@ public class LoadManager : MonoBehaviour
 	}
 
 	private Stack<string> history = new Stack<string>();
+	private string current;
+	private bool goingBack;
 
 	void Awake()
 	{
 		instance = this;
 		DontDestroyOnLoad(gameObject);
+		current = SceneManager.GetActiveScene().name;
+		SceneManager.sceneLoaded += OnSceneLoaded;
+	}
+
+	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+	{
+		if (!goingBack)
+		{
+			history.Push(current);
+		}
+		goingBack = false;
+		current = scene.name;
 	}
 
 	public void LoadSceneSync(string name)
 	{
-		history.Push(SceneManager.GetActiveScene().name);
 		SceneManager.LoadScene(name);
 	}
 
 	public void LoadScene(string name)
 	{
-		history.Push(SceneManager.GetActiveScene().name);
 		SceneManager.LoadSceneAsync(name);
 	}
 
@@ -48,6 +61,7 @@ public class LoadManager : MonoBehaviour
 			return;
 		}
 		string name = history.Pop();
+		goingBack = true;
 		if (async)
 		{
 			SceneManager.LoadSceneAsync(name);

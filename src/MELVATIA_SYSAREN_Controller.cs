@@ -51,15 +51,15 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
             uiState.speedIndex = value;
             if (speedIndex == 0)
             {
-                speedButton.GetComponentInChildren<Text>().text = "30%";
+                speedButton.GetComponentInChildren<Text>(true).text = "30%";
             }
             else if (speedIndex == 1)
             {
-                speedButton.GetComponentInChildren<Text>().text = "60%";
+                speedButton.GetComponentInChildren<Text>(true).text = "60%";
             }
             else if (speedIndex == 2)
             {
-                speedButton.GetComponentInChildren<Text>().text = "100%";
+                speedButton.GetComponentInChildren<Text>(true).text = "100%";
             }
         }
     }
@@ -1072,7 +1072,7 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
 
     public T GetComponentInChild<T>(Component com) where T : Component
     {
-        T[] coms = com.GetComponentsInChildren<T>();
+        T[] coms = com.GetComponentsInChildren<T>(true);
 
         foreach (var IM in coms)
         {
@@ -1107,13 +1107,13 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
         rtPlayControl.VRMode = !rtPlayControl.VRMode;
         vrMode = rtPlayControl.VRMode;
 
-        if (vrMode && showHideButton.GetComponentInChildren<Text>().text.Equals("On"))
+        if (vrMode && showHideButton.GetComponentInChildren<Text>(true).text.Equals("On"))
         {
             showHideButton.onClick.Invoke();
             showHideButton.interactable = false;
         }
 
-        if (!vrMode && showHideButton.GetComponentInChildren<Text>().text.Equals("Off"))
+        if (!vrMode && showHideButton.GetComponentInChildren<Text>(true).text.Equals("Off"))
         {
             showHideButton.onClick.Invoke();
             showHideButton.interactable = true;

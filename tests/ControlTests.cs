@@ -77,6 +77,7 @@ public class ControlTests : IDisposable
 		go.transform.SetParent(Scene.Canvas());
 		Scene.Fill(go.AddComponent<NativeHelper>());
 		cc = go.AddComponent<ControlController>();
+		go.AddComponent<CustomizationController>();
 		(cc.jieLiDeviceObj, cc.jieLiProtocolObj, cc.jieLiRTViewObj) = (dev, proto, view);
 		cc.topBarGroup = Scene.Object("topBarGroup", go.transform, typeof(CanvasGroup)).GetComponent<CanvasGroup>();
 		foreach (var f in typeof(ControlController).GetFields())
@@ -406,5 +407,22 @@ public class ControlTests : IDisposable
 		cc.OpenSimulatorScene();
 		EngineHost.Frame();
 		Assert.Equal("Simulator", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact] // job 12 (UI parts): the no-control camera's Wi-Fi hides the control buttons; its JieLi controller still starts, so voice, VR and leaving run
+	public void NoControlWifiHidesTheControlButtons()
+	{
+		foreach (var wifi in new[] { "wifi_camera_01", App.VALLATRO_NO_CONTROL_WIFI_NAME })
+		{
+			Enter(setup: () => Phone.WifiSSID = wifi);
+			var shown = new Component[] { cc.controlWrapper, cc.speedButton, cc.staticHeightButton, cc.gravityButton, cc.showHideButton, cc.moreButton, cc.simulatorButton };
+			Assert.All(shown, c => Assert.Equal(wifi != App.VALLATRO_NO_CONTROL_WIFI_NAME, c.gameObject.activeSelf));
+			Assert.True(cc.photoButton.gameObject.activeSelf);
+		}
+		Tap(cc.voiceButton);
+		Tap(cc.vrButton);
+		Assert.True(SpeechRecognizer.Listening && jl.rtPlayControl.VRMode);
+		cc.OpenMediaBrowserScene();
+		Assert.False(SpeechRecognizer.Listening);
 	}
 }

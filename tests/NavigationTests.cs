@@ -32,6 +32,10 @@ public class NavigationTests
 
 		start().play();
 		Assert.Equal("Control", Active);
+		Off<ControlController>().OpenSetting();
+		Assert.Equal("Settings", Active);
+		Off<SettingController>().Back();
+		Assert.Equal("Control", Active);
 		Off<ControlController>().OnBack();
 		Assert.Equal("Start", Active);
 		start().openMedia();

@@ -261,25 +261,4 @@ public class UiPartsTests
 		Assert.Equal(new[] { "Umeng.Analytics.onPause", "Umeng.Analytics.onResume", "Umeng.Analytics.onKillProcess" },
 			log.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Umeng.Analytics.on")));
 	}
-
-	[Fact] // job 12 (the control screen's own start-up is the Control issue's: its controller stays disabled here)
-	public void NoControlWifiHidesTheControlButtons()
-	{
-		foreach (var wifi in new[] { App.VALLATRO_NO_CONTROL_WIFI_NAME, "wifi_camera_01" })
-		{
-			var canvas = Scene.Reset();
-			App.currentWifiName = wifi;
-			var go = new GameObject("NativeHelper");
-			go.SetActive(false);
-			go.transform.SetParent(canvas);
-			var control = Scene.Fill(go.AddComponent<ControlController>(), "leftJoystick", "rightJoystick");
-			control.enabled = false;
-			go.AddComponent<CustomizationController>();
-			go.SetActive(true);
-			EngineHost.Frame();
-			var shown = new Component[] { control.controlWrapper, control.speedButton, control.staticHeightButton, control.gravityButton, control.showHideButton, control.moreButton, control.simulatorButton };
-			Assert.All(shown, c => Assert.Equal(wifi != App.VALLATRO_NO_CONTROL_WIFI_NAME, c.gameObject.activeSelf));
-			Assert.True(control.takeOffButton.gameObject.activeSelf);
-		}
-	}
 }

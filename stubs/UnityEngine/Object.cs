@@ -150,9 +150,12 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		IEnumerable<T> InChildren<T>() => ActiveInHierarchy ? Tree(true).SelectMany(g => g.comps).OfType<T>() : Enumerable.Empty<T>();
-		public T GetComponentInChildren<T>() => InChildren<T>().FirstOrDefault();
-		public T[] GetComponentsInChildren<T>() => InChildren<T>().ToArray();
+		IEnumerable<T> InChildren<T>(bool includeInactive) =>
+			includeInactive ? Tree().SelectMany(g => g.comps).OfType<T>() : ActiveInHierarchy ? Tree(true).SelectMany(g => g.comps).OfType<T>() : Enumerable.Empty<T>();
+		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+		public T GetComponentInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).FirstOrDefault();
+		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+		public T[] GetComponentsInChildren<T>(bool includeInactive) => InChildren<T>(includeInactive).ToArray();
 
 		public static GameObject Find(string name) => EngineHost.objects.FirstOrDefault(g => g.name == name && g.ActiveInHierarchy);
 
@@ -171,7 +174,9 @@ namespace UnityEngine
 		public Transform transform => go.transform;
 		public T GetComponent<T>() => go.GetComponent<T>();
 		public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+		public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 	}
 
 	public class Behaviour : Component
