@@ -23,6 +23,9 @@ SceneManager.sceneLoaded += (scene, mode) =>
 	if (scene.name == "NotRightWifiScene")
 		start = BuildStartScreen();
 };
+// The build's scene list: the start screen's scene and the scenes the app loads by name.
+EngineHost.BuildScenes = new[] { "NotRightWifiScene", "Control", "FYDControl", "HDMediaBrowser", "Help", "MediaBrowser", "RealtekSettings", "Settings",
+	"Simulator", "YTYLControl", "YTYLHelp" };
 SceneManager.LoadScene("NotRightWifiScene");
 EngineHost.Run(1.1f);
 Show();

@@ -63,7 +63,7 @@ public class ControlTests : IDisposable
 	{
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		var toast = Scene.ToastPrefab(prefabs.transform);
+		var toast = Scene.ToastPrefab();
 		var dev = Scene.Object("JLDevice", prefabs.transform, typeof(NativeHelper), typeof(JLRemoteDevice));
 		dev.GetComponent<JLRemoteDevice>().allowVerifyDevice = verify;
 		var proto = Scene.Object("JLProtocol", prefabs.transform, typeof(NativeHelper));
@@ -395,9 +395,15 @@ public class ControlTests : IDisposable
 		EngineHost.SendFocus(true);
 		EngineHost.Run(0.1f);
 		Assert.True(device.isConnected && JLCamera.Connected);
+		Phone.WifiSSID = "wifi_camera_01";
+		EngineHost.Run(0.1f);
+		JLCamera.Drop("lost");
+		EngineHost.Run(0.1f);
+		Assert.Equal("Control", SceneManager.GetActiveScene().name);
+		Assert.True(device.isConnected && JLCamera.Connected);
 		cc.rightJoystick.InputVector = new Vector2(1, 0);
 		Heard(0.3f);
-		Assert.All(Heard(0.5f), f => Assert.Equal("66 E7 80 00 80 00 E7 99", f));
+		Assert.Equal("66 E7 80 00 80 00 E7 99", Assert.Single(Heard(0.5f).Distinct()));
 
 		cc.OpenSetting();
 		Assert.Equal("Settings", SceneManager.GetActiveScene().name);

@@ -58,7 +58,7 @@ public class HDControlTests
 		Phone.WifiSSID = "wifi_camera_01";
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		Scene.ToastPrefab(prefabs.transform);
+		Scene.ToastPrefab();
 		var go = new GameObject("HDControl");
 		go.SetActive(false);
 		go.transform.SetParent(canvas);

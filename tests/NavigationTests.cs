@@ -28,7 +28,7 @@ public class NavigationTests
 	{
 		Scene.Reset();
 		Phone.WifiSSID = "wifi_camera_01";
-		var start = StartScene<NotRightWifiController>("Start");
+		var start = StartScene<NotRightWifiController>("NotRightWifiScene");
 
 		start().play();
 		Assert.Equal("Control", Active);
@@ -37,19 +37,19 @@ public class NavigationTests
 		Off<SettingController>().Back();
 		Assert.Equal("Control", Active);
 		Off<ControlController>().OnBack();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 		start().openMedia();
 		Assert.Equal("MediaBrowser", Active);
 		Off<Toolbar>().GoBack();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 		start().openHelp();
 		Assert.Equal("Help", Active);
 		Off<HDHelpController>().OnBack();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 		start().openSetting();
 		Assert.Equal("Settings", Active);
 		Off<SettingController>().Back();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 
 		Phone.WifiSSID = "My-IpCam";
 		start().openSetting();
@@ -57,17 +57,17 @@ public class NavigationTests
 		var toolbar = Off<Toolbar>();
 		toolbar.OnBackButtonTouched();
 		Assert.Equal("RealtekSettings", Active);
-		toolbar.backSceneName = "Start";
+		toolbar.backSceneName = "NotRightWifiScene";
 		toolbar.OnBackButtonTouched();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 
 		start().openSimulator();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 		EngineHost.Frame();
 		Assert.Equal("Simulator", Active);
 		Off<DroneInputControl>().Back();
 		EngineHost.Frame();
-		Assert.Equal("Start", Active);
+		Assert.Equal("NotRightWifiScene", Active);
 
 		start().openWifiSetting();
 		Assert.Equal(1, Phone.WifiSettingsOpened);

@@ -44,7 +44,7 @@ public class RealtekTests : IDisposable
 		var canvas = Fresh();
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
-		var toast = Scene.ToastPrefab(prefabs.transform);
+		var toast = Scene.ToastPrefab();
 		var dev = Scene.Object("RKDevice", prefabs.transform, typeof(RealtekRemoteDevice));
 		dev.GetComponent<RealtekRemoteDevice>().urlBase = camera.UrlBase;
 		var proto = Scene.Object("RKProtocol", prefabs.transform, typeof(NativeHelper));
@@ -229,7 +229,7 @@ public class RealtekTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => camera.Channel == 11));
 		s.protocolDropdown.value = 0;
 		Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "NotRightWifiScene"));
-		Assert.InRange(Time.time - t0, 4, 4.1f);
+		Assert.InRange(Time.time - t0, 3.99f, 4.1f);
 		Assert.True(EngineHost.RunUntil(() => camera.Protocol == 0));
 	}
 

@@ -11,10 +11,15 @@ using UnityEngine.UI;
 /// Builds what a scene would hold: a fresh player with a "Canvas", objects whose serialized fields are made as a prefab's are.
 public static class Scene
 {
+	/// The build's scene list: the start screens' scenes and the scenes the app loads by name.
+	static readonly string[] BuildScenes = { "NotRightWifiScene", "YTYLMain", "Control", "FYDControl", "HDMediaBrowser", "Help", "MediaBrowser",
+		"RealtekSettings", "Settings", "Simulator", "YTYLControl", "YTYLHelp" };
+
 	/// A fresh player (engine, phone, app state) holding only the "Canvas"; returns the Canvas.
 	public static Transform Reset()
 	{
 		EngineHost.Reset();
+		EngineHost.BuildScenes = BuildScenes;
 		Phone.Reset();
 		Phone.Install();
 		App.hardware = HardwardType.Unknown;
@@ -59,10 +64,14 @@ public static class Scene
 		return go.AddComponent<Joystick>();
 	}
 
-	/// The toast prefab (a Toast with its label) under prefabs and the ToastManager that shows it, as a screen's scene holds them; returns the prefab.
-	public static GameObject ToastPrefab(Transform prefabs)
+	/// The toast prefab (a Toast with its label; an asset, so it outlives scene loads) and the ToastManager that shows it, as a screen's scene
+	/// holds them; returns the prefab.
+	public static GameObject ToastPrefab()
 	{
-		var toast = Object("Toast", prefabs, typeof(Toast));
+		var assets = new GameObject("ToastAssets");
+		assets.SetActive(false);
+		UnityEngine.Object.DontDestroyOnLoad(assets);
+		var toast = Object("Toast", assets.transform, typeof(Toast));
 		Object("Text", toast.transform, typeof(Text));
 		Object("ToastManager", null, typeof(ToastManager)).GetComponent<ToastManager>().toastPrefab = toast;
 		return toast;

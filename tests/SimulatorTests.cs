@@ -52,7 +52,7 @@ public class SimulatorTests
 	public void SticksFlyTheDrone()
 	{
 		Scene.Reset();
-		LoadManager.Instance.LoadSceneSync("Main");
+		LoadManager.Instance.LoadSceneSync("NotRightWifiScene");
 		LoadManager.Instance.LoadScene("Simulator");
 		EngineHost.Frame();
 		var input = Simulator(out var steps);
@@ -99,7 +99,7 @@ public class SimulatorTests
 		Assert.True(input.warningText.color.a > 0.5f);
 
 		input.Reset();
-		Assert.True(drone.transform.position == new Vector3(0, 6, 20) && drone.transform.rotation.Equals(Quaternion.identity));
+		Assert.True(drone.transform.position == new Vector3(0, 6, 20) && drone.transform.rotation.Equals(Quaternion.identity) && body.velocity == Vector3.zero);
 		input.controlDistance = 300;
 		EngineHost.Run(0.5f);
 		Assert.True(input.warningText.color.a < 0.5f);
@@ -107,7 +107,7 @@ public class SimulatorTests
 
 		input.Back();
 		EngineHost.Frame();
-		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Assert.Equal("NotRightWifiScene", SceneManager.GetActiveScene().name);
 	}
 
 	// Job 3: the camera keeps the drone in view and widens as it comes closer; the propeller turns 10° a step

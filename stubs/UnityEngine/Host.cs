@@ -35,6 +35,8 @@ namespace UnityEngine
 		public static bool HasQuit { get; internal set; }
 		public static string PersistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-player", "persistent");
 		public static string StreamingAssetsPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-player", "streaming");
+		/// The build's scene list, as Unity's build settings hold it: only these names load.
+		public static string[] BuildScenes { get; set; } = new string[0];
 
 		public static void Reset()
 		{
@@ -243,8 +245,16 @@ namespace UnityEngine
 			else o.destroyed = true;
 		}
 
+		static bool InBuild(string name)
+		{
+			if (Array.IndexOf(BuildScenes, name) >= 0) return true;
+			Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
+			return false;
+		}
+
 		internal static void LoadScene(string name)
 		{
+			if (!InBuild(name)) return;
 			foreach (var g in objects.Where(g => g.transform.p == null && !g.keep).ToList()) DestroyNow(g);
 			sceneName = name;
 			levelLoadTime = time;
@@ -253,6 +263,7 @@ namespace UnityEngine
 
 		internal static AsyncOperation LoadSceneAsync(string name)
 		{
+			if (!InBuild(name)) return null;
 			var op = new AsyncOperation();
 			pendingLoad = (name, op);
 			return op;

@@ -40,7 +40,8 @@ namespace UnityEngine
 		public Vector3 velocity { get; set; }
 		public float mass { get; set; } = 1;
 		public bool freezeRotation { get; set; }
-		public bool isKinematic { get; set; }
+		bool kinematic;
+		public bool isKinematic { get { return kinematic; } set { kinematic = value; if (value) velocity = Vector3.zero; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 		public void AddForce(Vector3 force) => this.force += force;
 		public void MoveRotation(Quaternion rot) => rotation = rot;
