@@ -138,7 +138,8 @@ public class RealtekTests : IDisposable
 		cc.OnHideControlButtonClick();
 		Assert.Equal(0, Sent());
 		cc.OnHideControlButtonClick();
-		Assert.True(Sent() > 5);
+		frames = camera.ControlFrames;
+		Assert.True(EngineHost.RunUntil(() => camera.ControlFrames > frames + 5));
 		Phone.WifiSSID = "HomeNet";
 		Assert.Equal(0, Sent());
 	}
