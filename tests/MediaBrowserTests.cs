@@ -309,8 +309,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(browser.TFCardImageWrapper.activeSelf || browser.TFCardVideoWrapper.activeSelf);
 		browser.ShowTFCardImageList();
 		browser.ShowTFCardVideoList();
-		var toasts = GameObject.Find("Canvas").GetComponentsInChildren<Toast>();
-		Assert.Equal(new[] { "SD卡不在线", "SD卡不在线" }, toasts.Select(t => t.GetComponentInChildren<Text>().text));
+		Assert.Equal(new[] { "SD卡不在线", "SD卡不在线" }, Scene.Toasts());
 		Assert.False(GameObject.Find("HUD(Clone)"));
 		JLCamera.SdCardState = JLCommon.ARGS_SDCARD_ONLINE;
 		EngineHost.Frame();

@@ -25,11 +25,9 @@ public class UiPartsTests
 	[Fact] // job 4
 	public void ToastsShowOneAtATimeUnderTheCanvas()
 	{
-		var canvas = Scene.Reset();
-		var prefab = Prefab("Toast", typeof(Toast));
-		Scene.Object("Text", prefab.transform, typeof(Text));
-		Scene.Object("ToastManager", null, typeof(ToastManager)).GetComponent<ToastManager>().toastPrefab = prefab;
-		Func<string> shown = () => string.Join(",", canvas.GetComponentsInChildren<Toast>().Select(t => t.GetComponentInChildren<Text>().text));
+		Scene.Reset();
+		Scene.ToastPrefab();
+		Func<string> shown = () => string.Join(",", Scene.Toasts());
 
 		Toast.ShowToast("A");
 		Toast.ShowToast("B", 2f);
