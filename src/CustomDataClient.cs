@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System;
 using UnityEngine.Events;
+using System.Collections.Generic;
 
 public class CustomDataClient : MonoBehaviour {
 
@@ -12,6 +13,9 @@ public class CustomDataClient : MonoBehaviour {
     private Socket socket;
 
     private Thread sendThread;
+    private Thread receiveThread;
+    // The datagrams received and not yet handed on by Update; its lock also guards the socket.
+    private Queue<byte[]> received = new Queue<byte[]> ();
     public float duration = 0.05f;
     public bool isInited = false;
     public Thread androidThread;
@@ -45,16 +49,29 @@ public class CustomDataClient : MonoBehaviour {
     private void newThread () {
         while (isStared && androidThread == Thread.CurrentThread) {
             Thread.Sleep ((int) (duration * 1000.0f));
-            if (isInited && !pause) {
-                byte [] bytes = Encoding.Default.GetBytes (data);
-                socket.SendTo (bytes, bytes.Length, SocketFlags.None, endPoint);
+            lock (received) {
+                if (isInited && !pause) {
+                    byte [] bytes = Encoding.Default.GetBytes (data);
+                    socket.SendTo (bytes, bytes.Length, SocketFlags.None, endPoint);
+                }
             }
         }
     }
 
-    // Update is called once per frame
+    // Update is called once per frame: hands the datagrams received since the last frame to the listeners
     void Update () {
-
+        while (true) {
+            byte [] packet;
+            lock (received) {
+                if (received.Count == 0) {
+                    return;
+                }
+                packet = received.Dequeue ();
+            }
+            if (m_OnCheckRecvEvent != null) {
+                m_OnCheckRecvEvent.Invoke (packet);
+            }
+        }
     }
 
     bool RunningFlag = false;
@@ -72,6 +89,7 @@ public class CustomDataClient : MonoBehaviour {
             return;
         }
 
+        CloseSocket ();
         socket = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         isInited = true;
         isStared = false;
@@ -81,24 +99,27 @@ public class CustomDataClient : MonoBehaviour {
         androidThread.Start ();
 
         RunningFlag = true;
-        Thread t = new Thread (ReceiveHandle);
-        t.Start ();
+        receiveThread = new Thread (ReceiveHandle);
+        receiveThread.Start ();
     }
 
     void ReceiveHandle () {
         byte [] buffer = new byte [1024];
-        while (RunningFlag) {
-            if (socket == null || socket.Available < 1) {
-                Thread.Sleep (200);
-                continue;
-            }
+        EndPoint from = new IPEndPoint (IPAddress.Any, 0);
+        while (RunningFlag && receiveThread == Thread.CurrentThread) {
+            lock (received) {
+                if (socket == null || socket.Available < 1) {
+                    Monitor.Wait (received, 200);
+                    continue;
+                }
 
-            int recive = socket.ReceiveFrom (buffer, ref endPoint);
+                int recive = socket.ReceiveFrom (buffer, ref from);
 
-            Debug.Log ("收到Socket数据！！！");
+                Debug.Log ("收到Socket数据！！！");
 
-            if (m_OnCheckRecvEvent != null) {
-                m_OnCheckRecvEvent.Invoke (buffer);
+                byte [] packet = new byte [recive];
+                Array.Copy (buffer, packet, recive);
+                received.Enqueue (packet);
             }
         }
     }
@@ -109,15 +130,20 @@ public class CustomDataClient : MonoBehaviour {
     public void Send (byte[] data) {
         Debug.Log("Send: " + data);
         byte[] bytes = data;
-        socket.SendTo (bytes, bytes.Length, SocketFlags.None, endPoint);
+        lock (received) {
+            socket.SendTo (bytes, bytes.Length, SocketFlags.None, endPoint);
+        }
     }
 
 
     public void CloseSocket () {
-        if (socket != null) {
-            socket.Close ();
-            socket = null;
-            isInited = false;
+        lock (received) {
+            if (socket != null) {
+                socket.Close ();
+                socket = null;
+                isInited = false;
+                RunningFlag = false;
+            }
         }
     }
 }

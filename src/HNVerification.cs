@@ -81,7 +81,6 @@ public class HNVerification : MonoBehaviour {
 
             if (check) {
                 mIsDownLoadOk = true;
-                FinishedVerificaiton ();
                 if (mIsDownLoadOk&&mIsUpLoadOk&&!mIshaveOk) {
                     FinishedVerificaiton();
                 }
@@ -178,7 +177,7 @@ if(Time.time-cost<=1){
                   cost = Time.time;
        return;
 
-}        cost = 0;
+}        cost = Time.time;
 
         NotificationCenter.Instance.Post ("HNVerification", null);
     }

@@ -206,8 +206,11 @@ public class HDControlTests
 		bool posted = false, raised = false;
 		NotificationCenter.Instance.AddObserver("HNVerification", (n, d) => posted = true);
 		var go = Scene.Object("HNVerification", null, typeof(HNVerification));
-		go.GetComponent<HNVerification>().m_OnVerifySucess.AddListener(() => raised = true);
+		var main = Thread.CurrentThread;
+		go.GetComponent<HNVerification>().m_OnVerifySucess.AddListener(() => raised = Thread.CurrentThread == main);
 		go.GetComponent<HNVerification>().dataClient.pause = true;
+		var lengths = new System.Collections.Generic.List<int>();
+		go.GetComponent<HNVerification>().dataClient.m_OnCheckRecvEvent.AddListener(d => lengths.Add(d.Length));
 		EngineHost.Run(1.1f);
 		var aa = Next(cam, 0xAA);
 		Assert.Equal(aa, Next(cam, 0xAA));
@@ -216,11 +219,16 @@ public class HDControlTests
 		var secret = Enumerable.Range(1, 10).Select(i => (byte)(i * 7)).ToArray();
 		cam.Send(new byte[] { 0xAA }.Concat(check.Reverse()).ToArray(), 11);
 		cam.Send(new byte[] { 0xBB }.Concat(new Cipher(0xa1, 0xc5).Encrypt(secret)).ToArray(), 11);
+		Assert.True(EngineHost.RunUntil(() => lengths.Count == 2));
 		Assert.Equal(new byte[] { 0xBB }.Concat(secret), Next(cam, 0xBB));
 		Assert.False(App.isVerficationOK || posted || raised);
 
 		cam.Send(new byte[] { 0xAA }.Concat(check).ToArray(), 11);
+		Assert.True(EngineHost.RunUntil(() => lengths.Count == 3));
+		Assert.False(App.isVerficationOK || posted || raised); // the camera has not confirmed the upload yet
+		cam.Send(new byte[] { 0xCC }, 1);
 		Assert.True(EngineHost.RunUntil(() => App.isVerficationOK && posted && raised));
+		Assert.Equal(new[] { 11, 11, 11, 1 }, lengths);
 		Drain(cam);
 		EngineHost.Run(0.2f);
 		Assert.Equal(0, Drain(cam));
