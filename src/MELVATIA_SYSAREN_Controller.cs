@@ -581,7 +581,10 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
             if (recording)
             {
                 recording = false;
-                remoteDevice.StopNoCardRecord();
+                if (recodingGroup.GetComponent<RecordGroup>().isCardRecord)
+                    remoteDevice.SDCardStopRecord(msg => { });
+                else
+                    remoteDevice.StopNoCardRecord();
                 recodingGroup.SetActive(false);
                 recodingGroup.GetComponent<RecordGroup>().StopRecord();
             }
@@ -680,7 +683,7 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
             readyRotate = false;
             beginRotate = false;
         }
-        if (!beginRotate && RUDD != 128 && !readyRotate)
+        else if (!beginRotate && RUDD != 128 && !readyRotate)
         {
             readyRotate = true;
             StartCoroutine(StartRotate());
@@ -985,15 +988,14 @@ public class MELVATIA_SYSAREN_Controller : ProtocolController
                     {
                         ShowToast(I18n.Instance.s("SDCardStartRecord"));
                         recording = true;
+                        recodingGroup.SetActive(true);
+                        recodingGroup.GetComponent<RecordGroup>().StartRecord();
+                        StartCoroutine(RecordingCounter());
                     }
                     else
                     {
                         ShowToast("错误: " + msg.args[1]);
                     }
-
-                    recodingGroup.SetActive(true);
-                    recodingGroup.GetComponent<RecordGroup>().StartRecord();
-                    StartCoroutine(RecordingCounter());
                 });
             }
             else

@@ -162,6 +162,11 @@ public class ControlTests : IDisposable
 	public void FlyingControlsShapeTheFrame()
 	{
 		Enter(setup: () => { PlayerPrefs.SetInt(FYDUIState.PREF_AUTO_SAVE_PARAMETERS, 1); PlayerPrefs.SetInt(FYDUIState.PREF_ELE_SEEKBAR_VALUE, -2); });
+		var left = cc.leftJoystick;
+		left.InputVector = new Vector2(0.05f, left.InputVector.y); // a nudge inside the rudder's dead zone turns at the trimmed rate, not full
+		EngineHost.Run(0.5f);
+		Assert.Equal(142, P.RUDD);
+		left.InputVector = new Vector2(0, left.InputVector.y);
 		var right = cc.rightJoystick;
 		right.InputVector = new Vector2(1, 0);
 		EngineHost.Frame();
