@@ -67,7 +67,7 @@ public class SettingController : MonoBehaviour {
       toggle720.gameObject.SetActive(false);
     }
 			
-		if (sizeMode.Equals(JLCommon.ARGS_RT_STREAM_VGA)) {
+		if (sizeMode.Equals(JLCommon.ARGS_RT_STREAM_VGA) || !support720) {
 			toggleVGA.isOn = true;
 		} else {
 			toggle720.isOn = true;
@@ -242,8 +242,7 @@ public class SettingController : MonoBehaviour {
         HUDError("设置失败");
       }
     });
-    ShowToast("设置信道成功");
-    HUDSuccess("设置信道成功");
+    ShowToast("正在设置");
     resetDevice();
     Invoke("LoadNotRightWifiScene", 4);
   }

@@ -269,7 +269,8 @@ public class RealtekTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => s.resilChannelDropdown.value == 5));
 		Assert.True(s.resilChannel.activeSelf);
 		s.resilChannelDropdown.value = 2;
-		Assert.Equal("Success 设置信道成功", Shown());
+		Assert.Equal("Progress 正在设置", Shown()); // until the camera answers
+		Assert.True(EngineHost.RunUntil(() => Shown().StartsWith("Success")));
 		Assert.True(EngineHost.RunUntil(() => camera.Channel == 3 && camera.RebootCount == 1));
 		EngineHost.Run(4);
 		Assert.Equal("NotRightWifiScene", SceneManager.GetActiveScene().name);

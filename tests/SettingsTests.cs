@@ -30,7 +30,7 @@ public class SettingsTests
 	public void JieLiSettingsShowAndSaveChoices()
 	{
 		var s = Open(false);
-		Assert.False(s.toggle720.gameObject.activeSelf);
+		Assert.True(!s.toggle720.gameObject.activeSelf && s.toggleVGA.isOn && !s.toggle720.isOn);
 		s = Open(true);
 		Assert.True(s.toggle720.gameObject.activeSelf && s.toggleHD.isOn && s.togglePhone.isOn);
 		Assert.True(s.togglePhone.transform.parent.gameObject.activeSelf && s.channelDropdown.transform.parent.gameObject.activeSelf);
