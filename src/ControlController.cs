@@ -351,6 +351,8 @@ public class ControlController : MonoBehaviour
         NotificationCenter.Instance.RemoveObserver("Message");
 
         GetComponent<NativeHelper>().onNetWorkStateChanged.RemoveAllListeners();
+        foreach (var button in new Button[] { photoButton, recordButton, previewButton, takeOffButton, landButton, turnOutButton, stopButton, staticHeightButton, gravityButton, moreButton, revButton, vrButton, noHeadButton, gyroscopeButton, speedButton, sizeModeButton, drawingButton, voiceButton, returnButton })
+            button.onClick.RemoveAllListeners();
     }
 
     void OnApplicationFocus(bool focus)
@@ -591,9 +593,12 @@ public class ControlController : MonoBehaviour
     IEnumerator ReConnectRealteck()
     {
         Realtek_SYSAREN_Controller rk = protocolController as Realtek_SYSAREN_Controller;
-        rk.ShowToast("链接上WiFi！");
+        Toast.ShowToast("链接上WiFi！");
         yield return new WaitForSeconds(15);
-        rk.ReConnectRealteck();
+        if (rk != null)
+            rk.ReConnectRealteck();
+        else
+            Application.LoadLevel(controlScene); // the screen makes the Realtek parts as it loads
     }
 
     public void OnNetworkStateChanged()

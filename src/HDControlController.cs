@@ -147,7 +147,7 @@ public class HDControlController : MonoBehaviour
         HideWifiWarnningDialog();
         var type = DetectHardware();
 
-        SwitchHardware(HardwardType.JieLi);
+        SwitchHardware(type == HardwardType.Realtek ? type : HardwardType.JieLi);
         Connect(type);
 
         int hide = PlayerPrefs.GetInt("hide_control");
@@ -303,6 +303,8 @@ public class HDControlController : MonoBehaviour
     {
         NotificationCenter.Instance.RemoveObserver("Message");
         GetComponent<NativeHelper>().onNetWorkStateChanged.RemoveAllListeners();
+        foreach (var button in new Button[] { photoButton, recordButton, takeOffButton, landButton, turnOutButton, stopButton, staticHeightButton, gravityButton, moreButton, revButton, vrButton, noHeadButton, gyroscopeButton, speedButton, sizeModeButton, drawingButton, voiceButton, returnButton, bottomReturnButton, cardRecordButton })
+            button.onClick.RemoveAllListeners();
     }
 
     void OnApplicationFocus(bool focus)
@@ -346,7 +348,7 @@ public class HDControlController : MonoBehaviour
             App.hardware = HardwardType.JieLi;
             App.preWifiName = nativeHelper.GetWifiSSID();
         }
-        else if (wifiName.StartsWith(realtekWifiName.ToLower()))
+        else if (wifiName.ToLower().StartsWith(realtekWifiName.ToLower()))
         {
             Debug.Log("Realtek的wifi");
             App.hardware = HardwardType.Realtek;
@@ -566,6 +568,10 @@ public class HDControlController : MonoBehaviour
             controlWrapper.alpha = 1;
             controlWrapper.gameObject.SetActive(true);
             bottomWrapper.gameObject.SetActive(true);
+            fullReturnButton.gameObject.SetActive(false);
+            foreach (var button in new Button[] { vrButton, onOffButton, onOfffffButton, fuweiButton, mediaButton, gravityButton, revButton, speedButton, noHeadButton, photoButton, recordButton })
+                button.gameObject.SetActive(true);
+            isFullScreen = false;
             if (protocolController != null)
                 protocolController.pause = false;
         }

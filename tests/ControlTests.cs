@@ -420,6 +420,16 @@ public class ControlTests : IDisposable
 		Assert.Equal("Simulator", SceneManager.GetActiveScene().name);
 	}
 
+	[Fact] // job 8: joining the Realtek camera's Wi-Fi on the JieLi screen loads the screen again, to make the Realtek parts
+	public void JoiningTheRealtekWifiLoadsTheScreenAgain()
+	{
+		Enter();
+		var left = cc;
+		Phone.WifiSSID = "IPCAM_01";
+		EngineHost.Run(15.1f);
+		Assert.True(left == null);
+	}
+
 	[Fact] // job 12 (UI parts): the no-control camera's Wi-Fi hides the control buttons; its JieLi controller still starts, so voice, VR and leaving run
 	public void NoControlWifiHidesTheControlButtons()
 	{

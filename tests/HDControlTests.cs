@@ -51,11 +51,11 @@ public class HDControlTests
 	}
 
 	// The HD control scene on the camera's Wi-Fi: its device, protocol-controller and live-view prefabs are inactive templates.
-	static HDControlController HD()
+	static HDControlController HD(string wifi = "wifi_camera_01")
 	{
 		var canvas = Scene.Reset();
 		JLCamera.Reset();
-		Phone.WifiSSID = "wifi_camera_01";
+		Phone.WifiSSID = wifi;
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		Scene.ToastPrefab();
@@ -67,6 +67,8 @@ public class HDControlTests
 		hd.jieLiDeviceObj = Prefab(prefabs.transform, typeof(JLRemoteDevice));
 		hd.jieLiProtocolObj = Prefab(prefabs.transform, typeof(NativeHelper), typeof(HD_SYSAREN_Controller));
 		hd.jieLiRTViewObj = Prefab(prefabs.transform, typeof(JLRTPlayControl));
+		hd.realtekDeviceObj = Prefab(prefabs.transform, typeof(NativeHelper), typeof(RealtekRemoteDevice));
+		hd.realtekDeviceObj.GetComponent<RealtekRemoteDevice>().urlBase = "http://127.0.0.1:1"; // no camera answers
 		hd.leftJoystick = Scene.Stick("leftJoystick", go.transform);
 		hd.rightJoystick = Scene.Stick("rightJoystick", go.transform);
 		hd.littleDrone = Scene.Object("littleDrone", go.transform, typeof(Image), typeof(MoveOnPath)).GetComponent<Image>();
@@ -125,6 +127,10 @@ public class HDControlTests
 		hd.OnHideControlButtonClick();
 		Assert.True(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.DoesNotContain(buttons, b => b.gameObject.activeSelf);
+		hd.OnHideControlButtonClick(); // the hide button again leaves full screen too
+		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
+		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
+		hd.OnHideControlButtonClick();
 		hd.OnFullReturnButtonClick();
 		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
@@ -149,12 +155,23 @@ public class HDControlTests
 
 	static string Label(Button b) => b.GetComponentInChildren<Text>().text;
 
+	[Fact] // job 1: on the Realtek camera's Wi-Fi (named in capitals) the HD screen makes the Realtek module, not the JieLi one
+	public void HdControlOnTheRealtekWifiMakesTheRealtekModule()
+	{
+		var hd = HD("IPCAM_01");
+		Assert.Equal(HardwardType.Realtek, App.hardware);
+		Assert.True(RealtekRemoteDevice.GetInstance() != null && JLRemoteDevice.GetInstance() == null);
+		hd.transform.parent.gameObject.SetActive(false);
+	}
+
 	[Fact] // job 2: the video test screen
 	public void VideoScreenStreamsCyclesQualityAndSizeAndSendsTheFlyCommand()
 	{
 		var canvas = Scene.Reset();
 		JLCamera.Reset();
 		var device = Scene.Object("JLRemoteDevice", null, typeof(JLRemoteDevice)).GetComponent<JLRemoteDevice>();
+		Scene.Object("JLRemoteDevice", null, typeof(JLRemoteDevice)); // a second copy, as when a scene holding it loads again, goes
+		Assert.Same(device, JLRemoteDevice.GetInstance());
 		var go = new GameObject("Video");
 		go.SetActive(false);
 		go.transform.SetParent(canvas);
