@@ -147,6 +147,7 @@ public class JLRemoteDevice : MonoBehaviour
 	{
 		if (instance != null) {
 			DestroyImmediate (gameObject);
+			return;
 		}
         byte[] randomBytes = new byte[10];
         System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(randomBytes);

@@ -77,23 +77,23 @@ public class VideoHandler : MonoBehaviour
         // leaves the label as it was.
         if (rtPlayControl.VideoQuality.Equals(JLCommon.ARGS_RT_STREAM_OPEN_SD))
         {
-            qualityButton.GetComponentInChildren<Text>().text = "高清";
+            qualityButton.GetComponentInChildren<Text>().text = "普清";
         }
         if (rtPlayControl.VideoQuality.Equals(JLCommon.ARGS_RT_STREAM_OPEN_FLUENCY))
         {
-            qualityButton.GetComponentInChildren<Text>().text = "普清";
+            qualityButton.GetComponentInChildren<Text>().text = "流畅";
         }
         if (rtPlayControl.VideoQuality.Equals(JLCommon.ARGS_RT_STREAM_OPEN_HD))
         {
-            qualityButton.GetComponentInChildren<Text>().text = "流畅";
+            qualityButton.GetComponentInChildren<Text>().text = "高清";
         }
         if (rtPlayControl.SizeMode.Equals(JLCommon.ARGS_RT_STREAM_VGA))
         {
-            sizeButton.GetComponentInChildren<Text>().text = "720P";
+            sizeButton.GetComponentInChildren<Text>().text = "VGA";
         }
         else
         {
-            sizeButton.GetComponentInChildren<Text>().text = "VGA";
+            sizeButton.GetComponentInChildren<Text>().text = "720P";
         }
     }
 
