@@ -143,6 +143,7 @@ public class CustomFtp
 	/// <param name="localFile"></param>
 	public bool download (FtpFile file, string localFile, Action<long,long> callback)
 	{
+		bool failed = false;
 		try {
 			Debug.Log ("下载文件: " + file.name);
 			cancelDownload = false;
@@ -182,6 +183,7 @@ public class CustomFtp
 				
 			} catch (Exception e) {
 				Debug.LogError (e.ToString ());
+				failed = true;
 			}
 			
 			localfs.Close ();
@@ -190,8 +192,9 @@ public class CustomFtp
 			ftpRequest = null;	
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
+			failed = true;
 		}
-		if (cancelDownload)
+		if (cancelDownload || failed)
 		{
 			return false;
 		}

@@ -412,7 +412,7 @@ public class ListContainerController : MonoBehaviour {
 						} else {
 							Looper.RunInMainThread (delegate {
 								actionButton.gameObject.SetActive (false);
-								hud.message = I18n.Instance.s ("Canceled");
+								hud.message = I18n.Instance.s (ftp.cancelDownload ? "Canceled" : "Error");
 								hud.type = HUD.Type.Error;
 								hud.Hide (2);
 							});

@@ -299,6 +299,21 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(hud);
 	}
 
+	[Fact] // Job 6: a video gone from the card: its download ends in an error, not done.
+	public void CardVideoGoneShowsAnError()
+	{
+		Open(true, new string[0], "VID_0003.AVI");
+		browser.ShowTFCardVideoList();
+		Assert.True(EngineHost.RunUntil(() => list.listView.itemList.Count == 1));
+		File.Delete(Path.Combine(JLCamera.DcimFolder, "VID_0003.AVI"));
+		Tap("VID_0003.AVI");
+		Phone.TapDialogButton(1);
+		EngineHost.Frame();
+		var hud = Clone<HUD>("HUDWithAction");
+		Assert.True(EngineHost.RunUntil(() => hud.type == HUD.Type.Error));
+		Assert.Equal(S("Error"), hud.message);
+	}
+
 	[Fact] // Job 7: the camera's card state shows or hides the card entries; with the card offline its buttons say so by a toast.
 	public void CardStateShowsOrHidesTheCardEntries()
 	{
