@@ -349,7 +349,7 @@ public class CustomFtp
 	/// 删除文件
 	/// </summary>
 	/// <param name="fileName"></param>
-	public void delete (string deleteFile)
+	public bool delete (string deleteFile)
 	{
 		Debug.Log ("删除文件: " + deleteFile);
 		try {
@@ -372,9 +372,11 @@ public class CustomFtp
 			ftpResponse.Close ();
 			
 			ftpRequest = null;
+			return true;
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}
+		return false;
 	}
 
 }

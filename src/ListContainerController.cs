@@ -331,10 +331,10 @@ public class ListContainerController : MonoBehaviour {
             hud.Show();
             Looper.RunInNewThread(delegate {
                 CustomFtp ftp = new CustomFtp(App.JL_FTP_ADDRESS, App.JL_FTP_USER, App.JL_FTP_PASS);
-                ftp.delete(filePath);
+                bool suc = ftp.delete(filePath);
                 Looper.RunInMainThread(delegate {
-                    hud.message = I18n.Instance.s("Deleted");
-                    hud.type = HUD.Type.Success;
+                    hud.message = I18n.Instance.s(suc ? "Deleted" : "Error");
+                    hud.type = suc ? HUD.Type.Success : HUD.Type.Error;
                     hud.Hide(2);
 
                     SetPaths(paths);

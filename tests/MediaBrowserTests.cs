@@ -299,7 +299,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(hud);
 	}
 
-	[Fact] // Job 6: a video gone from the card: its download ends in an error, not done.
+	[Fact] // Job 6: a video gone from the card: its download and its delete end in an error, not done.
 	public void CardVideoGoneShowsAnError()
 	{
 		Open(true, new string[0], "VID_0003.AVI");
@@ -310,6 +310,14 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Phone.TapDialogButton(1);
 		EngineHost.Frame();
 		var hud = Clone<HUD>("HUDWithAction");
+		Assert.True(EngineHost.RunUntil(() => hud.type == HUD.Type.Error));
+		Assert.Equal(S("Error"), hud.message);
+		list.ToggleActionButton();
+		Tap("VID_0003.AVI");
+		list.DeleteSelection();
+		Phone.TapDialogButton(1);
+		EngineHost.Frame();
+		hud = Clone<HUD>("HUD");
 		Assert.True(EngineHost.RunUntil(() => hud.type == HUD.Type.Error));
 		Assert.Equal(S("Error"), hud.message);
 	}
