@@ -128,7 +128,8 @@ public class CustomFtp
 					}
 				}
 			}
-			return filearr;
+			// A line that names no file (ls's "total" line, a line cut short) is left out.
+			return Array.FindAll (filearr, f => f.name != null);
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}

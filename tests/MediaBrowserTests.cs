@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -247,6 +251,56 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("ImagePreview(Clone)")));
 		Assert.Equal(64, Clone<ImagePreview>("ImagePreview").texture.width);
 		Assert.False(Clone<ImagePreview>("ImagePreview").delButton.gameObject.activeSelf);
+	}
+
+	// A camera's FTP server (one session, on 127.0.0.1) whose listing starts with ls's "total" line; returns its address.
+	static string TotalLineServer()
+	{
+		var control = new TcpListener(IPAddress.Loopback, 0);
+		var data = new TcpListener(IPAddress.Loopback, 0);
+		control.Start();
+		data.Start();
+		int port = ((IPEndPoint)data.LocalEndpoint).Port;
+		new Thread(() =>
+		{
+			using (var c = control.AcceptTcpClient())
+			{
+				var r = new StreamReader(c.GetStream());
+				var w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+				w.WriteLine("220 ready");
+				for (string l; (l = r.ReadLine()) != null && !l.StartsWith("QUIT");)
+					if (l.StartsWith("LIST"))
+					{
+						w.WriteLine("150 listing");
+						using (var d = data.AcceptTcpClient())
+							d.GetStream().Write(Encoding.ASCII.GetBytes("total 1\r\ndrwxrwxrwx 1 owner group 0 Dec 18 14:50 100MEDIA\r\n"));
+						w.WriteLine("226 done");
+					}
+					else
+						w.WriteLine(l.StartsWith("PASV") ? $"227 (127,0,0,1,{port >> 8},{port & 255})" : "200 ok");
+				w.WriteLine("221 bye");
+			}
+			control.Stop();
+			data.Stop();
+		}) { IsBackground = true }.Start();
+		return "ftp://127.0.0.1:" + ((IPEndPoint)control.LocalEndpoint).Port + "/";
+	}
+
+	[Fact] // Job 5: a listing with ls's "total" line: the HUD goes and the list shows the card's entries.
+	public void CardListingWithTotalLineIsShown()
+	{
+		Open(true, new string[0]);
+		App.JL_FTP_ADDRESS = TotalLineServer();
+		try
+		{
+			browser.ShowTFCardImageList();
+			Assert.True(EngineHost.RunUntil(() => !GameObject.Find("HUD(Clone)")));
+			Assert.Equal("100MEDIA", Assert.Single(list.ftpFiles).name);
+		}
+		finally
+		{
+			App.JL_FTP_ADDRESS = server.Address;
+		}
 	}
 
 	[Fact] // Job 6: card videos get thumbnails; a tap asks to download, the HUD shows it done, it then plays from the phone; delete goes over FTP.
