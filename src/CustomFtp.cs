@@ -87,7 +87,8 @@ public class CustomFtp
 			
 			int j = 0;
 			foreach (string s in ls) {
-				string[] ss = s.Split (' ');
+				// The name is the rest of the line, spaces and all.
+				string[] ss = s.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
 				int i = 0;
 
 				FtpFile f = new FtpFile ();
