@@ -175,6 +175,8 @@ public class CustomFtp
 					}
 					if (cancelDownload)
 					{
+						// Closed first: an open file cannot be deleted where files are locked.
+						localfs.Close ();
 						if (File.Exists (localFile))
 						{
 							File.Delete (localFile);
