@@ -36,7 +36,7 @@ public class HUD : MonoBehaviour
 		} 
 	}
 
-	[SerializeField, SetProperty("type")]
+	[SerializeField, SetProperty("message")]
 	private string _message;
 	public string message
 	{
