@@ -548,9 +548,9 @@ public class ListContainerController : MonoBehaviour {
                     //统计视频总时长
                     ijkPlayer.videoPath = path;
                     ijkPlayer.VideoLoad();
-                    ijkPlayer.onReady.AddListener(delegate {
-                        OnVideoReady();
-                    });
+                    // Added once, so each ready event counts its duration once.
+                    ijkPlayer.onReady.RemoveListener(OnVideoReady);
+                    ijkPlayer.onReady.AddListener(OnVideoReady);
                 }else
                 {
                     native.ExportVideo(path);
