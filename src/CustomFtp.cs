@@ -87,7 +87,8 @@ public class CustomFtp
 			
 			int j = 0;
 			foreach (string s in ls) {
-				string[] ss = s.Split (' ');
+				// The name is the rest of the line, spaces and all.
+				string[] ss = s.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
 				int i = 0;
 
 				FtpFile f = new FtpFile ();
@@ -128,7 +129,8 @@ public class CustomFtp
 					}
 				}
 			}
-			return filearr;
+			// A line that names no file (ls's "total" line, a line cut short) is left out.
+			return Array.FindAll (filearr, f => f.name != null);
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}
@@ -143,6 +145,7 @@ public class CustomFtp
 	/// <param name="localFile"></param>
 	public bool download (FtpFile file, string localFile, Action<long,long> callback)
 	{
+		bool failed = false;
 		try {
 			Debug.Log ("下载文件: " + file.name);
 			cancelDownload = false;
@@ -172,6 +175,8 @@ public class CustomFtp
 					}
 					if (cancelDownload)
 					{
+						// Closed first: an open file cannot be deleted where files are locked.
+						localfs.Close ();
 						if (File.Exists (localFile))
 						{
 							File.Delete (localFile);
@@ -182,6 +187,7 @@ public class CustomFtp
 				
 			} catch (Exception e) {
 				Debug.LogError (e.ToString ());
+				failed = true;
 			}
 			
 			localfs.Close ();
@@ -190,8 +196,9 @@ public class CustomFtp
 			ftpRequest = null;	
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
+			failed = true;
 		}
-		if (cancelDownload)
+		if (cancelDownload || failed)
 		{
 			return false;
 		}
@@ -346,7 +353,7 @@ public class CustomFtp
 	/// 删除文件
 	/// </summary>
 	/// <param name="fileName"></param>
-	public void delete (string deleteFile)
+	public bool delete (string deleteFile)
 	{
 		Debug.Log ("删除文件: " + deleteFile);
 		try {
@@ -369,9 +376,11 @@ public class CustomFtp
 			ftpResponse.Close ();
 			
 			ftpRequest = null;
+			return true;
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}
+		return false;
 	}
 
 }

@@ -331,10 +331,10 @@ public class ListContainerController : MonoBehaviour {
             hud.Show();
             Looper.RunInNewThread(delegate {
                 CustomFtp ftp = new CustomFtp(App.JL_FTP_ADDRESS, App.JL_FTP_USER, App.JL_FTP_PASS);
-                ftp.delete(filePath);
+                bool suc = ftp.delete(filePath);
                 Looper.RunInMainThread(delegate {
-                    hud.message = I18n.Instance.s("Deleted");
-                    hud.type = HUD.Type.Success;
+                    hud.message = I18n.Instance.s(suc ? "Deleted" : "Error");
+                    hud.type = suc ? HUD.Type.Success : HUD.Type.Error;
                     hud.Hide(2);
 
                     SetPaths(paths);
@@ -412,7 +412,7 @@ public class ListContainerController : MonoBehaviour {
 						} else {
 							Looper.RunInMainThread (delegate {
 								actionButton.gameObject.SetActive (false);
-								hud.message = I18n.Instance.s ("Canceled");
+								hud.message = I18n.Instance.s (ftp.cancelDownload ? "Canceled" : "Error");
 								hud.type = HUD.Type.Error;
 								hud.Hide (2);
 							});
@@ -548,9 +548,9 @@ public class ListContainerController : MonoBehaviour {
                     //统计视频总时长
                     ijkPlayer.videoPath = path;
                     ijkPlayer.VideoLoad();
-                    ijkPlayer.onReady.AddListener(delegate {
-                        OnVideoReady();
-                    });
+                    // Added once, so each ready event counts its duration once.
+                    ijkPlayer.onReady.RemoveListener(OnVideoReady);
+                    ijkPlayer.onReady.AddListener(OnVideoReady);
                 }else
                 {
                     native.ExportVideo(path);

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -249,6 +253,56 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(Clone<ImagePreview>("ImagePreview").delButton.gameObject.activeSelf);
 	}
 
+	// A camera's FTP server (one session, on 127.0.0.1) whose listing starts with ls's "total" line; returns its address.
+	static string TotalLineServer()
+	{
+		var control = new TcpListener(IPAddress.Loopback, 0);
+		var data = new TcpListener(IPAddress.Loopback, 0);
+		control.Start();
+		data.Start();
+		int port = ((IPEndPoint)data.LocalEndpoint).Port;
+		new Thread(() =>
+		{
+			using (var c = control.AcceptTcpClient())
+			{
+				var r = new StreamReader(c.GetStream());
+				var w = new StreamWriter(c.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+				w.WriteLine("220 ready");
+				for (string l; (l = r.ReadLine()) != null && !l.StartsWith("QUIT");)
+					if (l.StartsWith("LIST"))
+					{
+						w.WriteLine("150 listing");
+						using (var d = data.AcceptTcpClient())
+							d.GetStream().Write(Encoding.ASCII.GetBytes("total 1\r\ndrwxrwxrwx 1 owner group 0 Dec 18 14:50 100MEDIA\r\n"));
+						w.WriteLine("226 done");
+					}
+					else
+						w.WriteLine(l.StartsWith("PASV") ? $"227 (127,0,0,1,{port >> 8},{port & 255})" : "200 ok");
+				w.WriteLine("221 bye");
+			}
+			control.Stop();
+			data.Stop();
+		}) { IsBackground = true }.Start();
+		return "ftp://127.0.0.1:" + ((IPEndPoint)control.LocalEndpoint).Port + "/";
+	}
+
+	[Fact] // Job 5: a listing with ls's "total" line: the HUD goes and the list shows the card's entries.
+	public void CardListingWithTotalLineIsShown()
+	{
+		Open(true, new string[0]);
+		App.JL_FTP_ADDRESS = TotalLineServer();
+		try
+		{
+			browser.ShowTFCardImageList();
+			Assert.True(EngineHost.RunUntil(() => !GameObject.Find("HUD(Clone)")));
+			Assert.Equal("100MEDIA", Assert.Single(list.ftpFiles).name);
+		}
+		finally
+		{
+			App.JL_FTP_ADDRESS = server.Address;
+		}
+	}
+
 	[Fact] // Job 6: card videos get thumbnails; a tap asks to download, the HUD shows it done, it then plays from the phone; delete goes over FTP.
 	public void CardVideosDownloadOnRequestPlayAndDelete()
 	{
@@ -297,6 +351,29 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(File.Exists(Path.Combine(Media, "VID_0002.AVI")));
 		EngineHost.Run(2);
 		Assert.False(hud);
+	}
+
+	[Fact] // Job 6: a video gone from the card: its download and its delete end in an error, not done.
+	public void CardVideoGoneShowsAnError()
+	{
+		Open(true, new string[0], "VID_0003.AVI");
+		browser.ShowTFCardVideoList();
+		Assert.True(EngineHost.RunUntil(() => list.listView.itemList.Count == 1));
+		File.Delete(Path.Combine(JLCamera.DcimFolder, "VID_0003.AVI"));
+		Tap("VID_0003.AVI");
+		Phone.TapDialogButton(1);
+		EngineHost.Frame();
+		var hud = Clone<HUD>("HUDWithAction");
+		Assert.True(EngineHost.RunUntil(() => hud.type == HUD.Type.Error));
+		Assert.Equal(S("Error"), hud.message);
+		list.ToggleActionButton();
+		Tap("VID_0003.AVI");
+		list.DeleteSelection();
+		Phone.TapDialogButton(1);
+		EngineHost.Frame();
+		hud = Clone<HUD>("HUD");
+		Assert.True(EngineHost.RunUntil(() => hud.type == HUD.Type.Error));
+		Assert.Equal(S("Error"), hud.message);
 	}
 
 	[Fact] // Job 7: the camera's card state shows or hides the card entries; with the card offline its buttons say so by a toast.
