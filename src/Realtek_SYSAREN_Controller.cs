@@ -546,7 +546,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             Debug.Log("AIL = " + AIL + "ELE = " + ELE);
         }
 
-		protocol.THR = (byte)((leftJoystick.Vertical() + 1) / 2f * 256);
+		protocol.THR = (byte)Mathf.Min((leftJoystick.Vertical() + 1) / 2f * 256, 255f);
 		int RUDD = (int)((leftJoystick.Horizontal() + 1) / 2f * 256);
         RUDD = RUDD + uiState.RUDDSeekbarValue * perParameters;
         if (RUDD < 128) {

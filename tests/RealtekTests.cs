@@ -119,6 +119,8 @@ public class RealtekTests : IDisposable
 		Wait(1);
 		Assert.Equal(challenges, camera.Challenges);
 		Assert.True(camera.ControlFrames > frames + 10);
+		cc.leftJoystick.InputVector = new Vector2(0, 1);
+		Assert.True(EngineHost.RunUntil(() => camera.LastControlFrame[3] == 0xFF));
 
 		camera.Hung = true;
 		Wait(0.5f);
