@@ -81,7 +81,8 @@ public class RealtekRemoteDevice : MonoBehaviour
     private Dictionary<string, string> digestAuthHeader = null;
     private string DigestAuthenticate(WWW www, string method, string path)
     {
-        string authenticateString = www.responseHeaders["WWW-Authenticate"];
+        string authenticateString;
+        www.responseHeaders.TryGetValue("WWW-Authenticate", out authenticateString);
         if (authenticateString == null || !authenticateString.StartsWith("Digest "))
         {
             return null;

@@ -197,7 +197,7 @@ public class RealtekTests : IDisposable
 		Assert.Single(Directory.GetFiles(device.GetMediaPath(), "*.avi"));
 	}
 
-	[Fact] // job 3: stream, firmware and soft-AP settings read into the screen; each change set with success, failure or timeout; voice and delay saved
+	[Fact] // job 3: stream, firmware and soft-AP settings read into the screen; each change set with success, failure (refused or a server error) or timeout; voice and delay saved
 	public void RealtekSettingsReadAndSet()
 	{
 		(camera.Resolution, camera.Fps, camera.BitRate, camera.FwVersion, camera.Channel, camera.Protocol) = ("720x480", 20, 786432, "2.1.0", 6, 1);
@@ -216,6 +216,11 @@ public class RealtekTests : IDisposable
 		Assert.Equal(20, camera.Fps);
 		EngineHost.Run(1.1f);
 		camera.Password = "<password>";
+		camera.Failing = true;
+		s.resolutionDropdown.value = 4;
+		Assert.True(EngineHost.RunUntil(() => Shown() == "Error 设置失败"));
+		EngineHost.Run(1.1f);
+		camera.Failing = false;
 		camera.Hung = true;
 		s.bitRatesDropdown.value = 2;
 		EngineHost.Run(9.9f);

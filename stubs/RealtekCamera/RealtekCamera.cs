@@ -33,6 +33,9 @@ public class RealtekCamera
 	// A hung camera: requests wait unanswered while this is true.
 	public bool Hung { get => !answering.IsSet; set { if (value) answering.Reset(); else answering.Set(); } }
 
+	// A failing camera: requests are answered 500, with no challenge, while this is true.
+	public bool Failing;
+
 	readonly int port;
 	readonly string nonce = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(16));
 	readonly ManualResetEventSlim answering = new ManualResetEventSlim(true);
@@ -85,7 +88,12 @@ public class RealtekCamera
 		request.InputStream.CopyTo(body);
 		answering.Wait();
 		string answer;
-		if (Authorized(request.HttpMethod, request.Headers["Authorization"]))
+		if (Failing)
+		{
+			response.StatusCode = 500;
+			answer = "500 Internal Server Error";
+		}
+		else if (Authorized(request.HttpMethod, request.Headers["Authorization"]))
 			lock (this) answer = Answer(request.Url.AbsolutePath, body.ToArray());
 		else
 		{
@@ -96,7 +104,7 @@ public class RealtekCamera
 		}
 		Log?.Invoke($"{request.HttpMethod} {request.Url.AbsolutePath} ({body.Length} bytes) -> {response.StatusCode} {answer}");
 		var bytes = Encoding.UTF8.GetBytes(answer);
-		response.ContentType = response.StatusCode == 401 ? "text/plain" : "application/json";
+		response.ContentType = response.StatusCode == 200 ? "application/json" : "text/plain";
 		response.ContentLength64 = bytes.Length;
 		response.OutputStream.Write(bytes);
 		response.Close();
