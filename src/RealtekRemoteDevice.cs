@@ -554,6 +554,10 @@ public class RealtekRemoteDevice : MonoBehaviour
               if (!string.IsNullOrEmpty(error))
               {
                   Debug.LogError("post /cgi-bin/firmware.cgi " + error);
+                  if (finished != null)
+                  {
+                      finished(error, "firmware 更新失败 请重试");
+                  }
               }
               else
               {
@@ -587,7 +591,7 @@ public class RealtekRemoteDevice : MonoBehaviour
 
                       if (finished != null)
                       {
-                          finished(null, "firmware 更新失败 请重试");
+                          finished("return status error", "firmware 更新失败 请重试");
                       }
                   }
               }
@@ -667,7 +671,7 @@ public class RealtekRemoteDevice : MonoBehaviour
 
                     if (finished != null)
                     {
-                        finished(null, "firmware 更新失败 请重试");
+                        finished("return status error", "firmware 更新失败 请重试");
                     }
                 }
             }

@@ -304,6 +304,11 @@ public class RealtekSettingController : MonoBehaviour {
       if (string.IsNullOrEmpty(error)) {
         Debug.Log(msg);
         Burning();
+      } else {
+        Debug.LogError(error);
+        HideFwUpdateCover();
+        ShowToast(msg);
+        HUDError(msg);
       }
     });
     coverRect.offsetMax = new Vector2(0, 0);

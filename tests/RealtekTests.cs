@@ -241,7 +241,7 @@ public class RealtekTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => camera.Protocol == 0));
 	}
 
-	[Fact] // job 4: the firmware goes up in 64 KB slices with the percentage and slider, then the burning step, then the cover hides
+	[Fact] // job 4: the firmware goes up in 64 KB slices with the percentage and slider, then the burning step, then the cover hides; a failed slice hides it with the error
 	public void FirmwareUpdateUploadsThenBurns()
 	{
 		var s = Settings();
@@ -259,6 +259,17 @@ public class RealtekTests : IDisposable
 		Assert.Equal(new[] { "正在上传固件 43%", "正在上传固件 87%", "正在升级... 100%", "正在升级... 43%", "正在升级... 87%" },
 			seen.Where(t => t.EndsWith('%')).Distinct());
 		Assert.Equal((6, 300000L, 1f), (camera.FirmwareSlices, camera.FirmwareBytes, s.slider.value));
+
+		// A slice the camera fails (a server error), then one it refuses (an empty file): no burning step, the cover hides with the error.
+		foreach (var failing in new[] { true, false })
+		{
+			camera.Failing = failing;
+			File.WriteAllBytes(Path.Combine(EngineHost.StreamingAssetsPath, "linux.bin"), new byte[failing ? 150000 : 0]);
+			s.fwUpdateButton.onClick.Invoke();
+			Assert.True(EngineHost.RunUntil(() => Shown() == "Error firmware 更新失败 请重试"));
+			Assert.Equal(("正在上传固件", 1344f), (s.titleText.text, s.coverRect.offsetMin.x));
+			EngineHost.Run(1.1f);
+		}
 	}
 
 	[Fact] // job 5: the JieLi settings scene on a Realtek Wi-Fi shows the camera's channel; a change sets it, reboots and returns to the start
