@@ -326,7 +326,11 @@ public class RealtekSettingController : MonoBehaviour {
     }, delegate(string error, string msg) {
       if (string.IsNullOrEmpty(error)) {
         Debug.Log(msg);
-      } 
+      } else {
+        Debug.LogError(error);
+        ShowToast(msg);
+        HUDError(msg);
+      }
       HideFwUpdateCover();
     });
     
