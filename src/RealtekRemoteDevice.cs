@@ -538,6 +538,7 @@ public class RealtekRemoteDevice : MonoBehaviour
     {
         if (fwUpdateCanceled)
         {
+            fileStream.Close();
             return;
         }
 
@@ -554,6 +555,7 @@ public class RealtekRemoteDevice : MonoBehaviour
               if (!string.IsNullOrEmpty(error))
               {
                   Debug.LogError("post /cgi-bin/firmware.cgi " + error);
+                  fileStream.Close();
                   if (finished != null)
                   {
                       finished(error, "firmware 更新失败 请重试");
@@ -574,6 +576,7 @@ public class RealtekRemoteDevice : MonoBehaviour
                       if (sent >= fileStream.Length)
                       {
                           Debug.Log("firmware 上传完成");
+                          fileStream.Close();
 
                           if (finished != null)
                           {
@@ -588,6 +591,7 @@ public class RealtekRemoteDevice : MonoBehaviour
                   else
                   {
                       Debug.LogError("return status error");
+                      fileStream.Close();
 
                       if (finished != null)
                       {
