@@ -252,7 +252,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 
 		remoteDevice.GetSDCardStatus(delegate(string error, string msg) {
 			Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;	
-			if (result["status"].Equals("succeed"))
+			if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
 			{
 				isSDCardOnline = true;
 			}
@@ -806,14 +806,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             });
 			remoteDevice.StartSDCardRecord(delegate(string error, string msg) {
 				Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-				if (result["status"].Equals("succeed"))
+				if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
 				{
 					recodingGroup.SetActive(true);
 					isSDCardRecord = true;
 				}
 				GameObject toast = Instantiate(toastPrefab);
 				Toast toastScript = toast.GetComponent<Toast>();
-				toast.GetComponentInChildren<Text>().text = msg;
+				toast.GetComponentInChildren<Text>().text = string.IsNullOrEmpty(error) ? msg : error;
 				toastScript.Show(5);
 			});
         }
@@ -822,14 +822,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             ShowStopRecordToast();
 			remoteDevice.FinishSDCardRecord(delegate(string error, string msg) {
                 Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-                if (result["status"].Equals("succeed"))
+                if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
                 {
                     recodingGroup.SetActive(false);
                     isSDCardRecord = false;
                 }
 				GameObject toast = Instantiate(toastPrefab);
 				Toast toastScript = toast.GetComponent<Toast>();
-				toast.GetComponentInChildren<Text>().text = msg;
+				toast.GetComponentInChildren<Text>().text = string.IsNullOrEmpty(error) ? msg : error;
 				toastScript.Show(5);
 			});
         }
