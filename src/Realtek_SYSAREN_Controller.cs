@@ -38,6 +38,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
     private bool beingTurnOut = false;
 
     private bool recording = false;
+    private Coroutine recordingCounter;
 
     private static int TAKE_OFF = 1;
     private static int LAND = TAKE_OFF << 1;
@@ -845,7 +846,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 			ShowStopRecordToast();
 			recodingGroup.SetActive(false);
 			recodingGroup.GetComponent<RecordGroup>().StopRecord();
-			StopCoroutine(RecordingCounter());
+			StopCoroutine(recordingCounter);
 		}
 		else
 		{
@@ -853,7 +854,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 			ShowStartRecordToast();
 			recodingGroup.SetActive(true);
 			recodingGroup.GetComponent<RecordGroup>().StartRecord();
-            StartCoroutine(RecordingCounter());
+            recordingCounter = StartCoroutine(RecordingCounter());
 		}
     }
 
