@@ -636,14 +636,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 				{
 					Debug.Log("发送数据");
 					usedSendCount++;
-					startTime = Time.timeSinceLevelLoad;
+					float sendTime = Time.timeSinceLevelLoad;
 					remoteDevice.Post("/cgi-bin/ufoCtrl.cgi", data, delegate(string error, string msg) {
 						if (!String.IsNullOrEmpty(error))
 						{
 							Debug.LogError("Post error: " + error);
 						}
 						endTime = Time.timeSinceLevelLoad;
-						float timeDiff = (float)(endTime - startTime); 
+						float timeDiff = (float)(endTime - sendTime); 
 						usedTimeText.text = "用时: " + ((int) (timeDiff * 1000)) + "ms";
 						usedSendCount--;
 					});
