@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 using System;
@@ -126,7 +127,7 @@ public class RealtekRemoteDevice : MonoBehaviour
     private Dictionary<string, string> SplitAuthFileds(string auth)
     {
         Dictionary<string, string> ret = new Dictionary<string, string>();
-        string[] tmpArray = auth.Split(',');
+        string[] tmpArray = Regex.Split(auth, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
         foreach (string str in tmpArray)
         {
             string[] strArray = str.Trim().Split(new char[] { '=' }, 2);
