@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Events;
 using System;
@@ -81,7 +82,8 @@ public class RealtekRemoteDevice : MonoBehaviour
     private Dictionary<string, string> digestAuthHeader = null;
     private string DigestAuthenticate(WWW www, string method, string path)
     {
-        string authenticateString = www.responseHeaders["WWW-Authenticate"];
+        string authenticateString;
+        www.responseHeaders.TryGetValue("WWW-Authenticate", out authenticateString);
         if (authenticateString == null || !authenticateString.StartsWith("Digest "))
         {
             return null;
@@ -125,7 +127,7 @@ public class RealtekRemoteDevice : MonoBehaviour
     private Dictionary<string, string> SplitAuthFileds(string auth)
     {
         Dictionary<string, string> ret = new Dictionary<string, string>();
-        string[] tmpArray = auth.Split(',');
+        string[] tmpArray = Regex.Split(auth, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
         foreach (string str in tmpArray)
         {
             string[] strArray = str.Trim().Split(new char[] { '=' }, 2);
@@ -537,6 +539,7 @@ public class RealtekRemoteDevice : MonoBehaviour
     {
         if (fwUpdateCanceled)
         {
+            fileStream.Close();
             return;
         }
 
@@ -553,6 +556,11 @@ public class RealtekRemoteDevice : MonoBehaviour
               if (!string.IsNullOrEmpty(error))
               {
                   Debug.LogError("post /cgi-bin/firmware.cgi " + error);
+                  fileStream.Close();
+                  if (finished != null)
+                  {
+                      finished(error, "firmware 更新失败 请重试");
+                  }
               }
               else
               {
@@ -569,6 +577,7 @@ public class RealtekRemoteDevice : MonoBehaviour
                       if (sent >= fileStream.Length)
                       {
                           Debug.Log("firmware 上传完成");
+                          fileStream.Close();
 
                           if (finished != null)
                           {
@@ -583,10 +592,11 @@ public class RealtekRemoteDevice : MonoBehaviour
                   else
                   {
                       Debug.LogError("return status error");
+                      fileStream.Close();
 
                       if (finished != null)
                       {
-                          finished(null, "firmware 更新失败 请重试");
+                          finished("return status error", "firmware 更新失败 请重试");
                       }
                   }
               }
@@ -666,7 +676,7 @@ public class RealtekRemoteDevice : MonoBehaviour
 
                     if (finished != null)
                     {
-                        finished(null, "firmware 更新失败 请重试");
+                        finished("return status error", "firmware 更新失败 请重试");
                     }
                 }
             }

@@ -38,6 +38,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
     private bool beingTurnOut = false;
 
     private bool recording = false;
+    private Coroutine recordingCounter;
 
     private static int TAKE_OFF = 1;
     private static int LAND = TAKE_OFF << 1;
@@ -252,7 +253,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 
 		remoteDevice.GetSDCardStatus(delegate(string error, string msg) {
 			Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;	
-			if (result["status"].Equals("succeed"))
+			if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
 			{
 				isSDCardOnline = true;
 			}
@@ -546,7 +547,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             Debug.Log("AIL = " + AIL + "ELE = " + ELE);
         }
 
-		protocol.THR = (byte)((leftJoystick.Vertical() + 1) / 2f * 256);
+		protocol.THR = (byte)Mathf.Min((leftJoystick.Vertical() + 1) / 2f * 256, 255f);
 		int RUDD = (int)((leftJoystick.Horizontal() + 1) / 2f * 256);
         RUDD = RUDD + uiState.RUDDSeekbarValue * perParameters;
         if (RUDD < 128) {
@@ -635,14 +636,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 				{
 					Debug.Log("发送数据");
 					usedSendCount++;
-					startTime = Time.timeSinceLevelLoad;
+					float sendTime = Time.timeSinceLevelLoad;
 					remoteDevice.Post("/cgi-bin/ufoCtrl.cgi", data, delegate(string error, string msg) {
 						if (!String.IsNullOrEmpty(error))
 						{
 							Debug.LogError("Post error: " + error);
 						}
 						endTime = Time.timeSinceLevelLoad;
-						float timeDiff = (float)(endTime - startTime); 
+						float timeDiff = (float)(endTime - sendTime); 
 						usedTimeText.text = "用时: " + ((int) (timeDiff * 1000)) + "ms";
 						usedSendCount--;
 					});
@@ -806,14 +807,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             });
 			remoteDevice.StartSDCardRecord(delegate(string error, string msg) {
 				Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-				if (result["status"].Equals("succeed"))
+				if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
 				{
 					recodingGroup.SetActive(true);
 					isSDCardRecord = true;
 				}
 				GameObject toast = Instantiate(toastPrefab);
 				Toast toastScript = toast.GetComponent<Toast>();
-				toast.GetComponentInChildren<Text>().text = msg;
+				toast.GetComponentInChildren<Text>().text = string.IsNullOrEmpty(error) ? msg : error;
 				toastScript.Show(5);
 			});
         }
@@ -822,14 +823,14 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             ShowStopRecordToast();
 			remoteDevice.FinishSDCardRecord(delegate(string error, string msg) {
                 Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-                if (result["status"].Equals("succeed"))
+                if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
                 {
                     recodingGroup.SetActive(false);
                     isSDCardRecord = false;
                 }
 				GameObject toast = Instantiate(toastPrefab);
 				Toast toastScript = toast.GetComponent<Toast>();
-				toast.GetComponentInChildren<Text>().text = msg;
+				toast.GetComponentInChildren<Text>().text = string.IsNullOrEmpty(error) ? msg : error;
 				toastScript.Show(5);
 			});
         }
@@ -845,7 +846,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 			ShowStopRecordToast();
 			recodingGroup.SetActive(false);
 			recodingGroup.GetComponent<RecordGroup>().StopRecord();
-			StopCoroutine(RecordingCounter());
+			StopCoroutine(recordingCounter);
 		}
 		else
 		{
@@ -853,7 +854,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 			ShowStartRecordToast();
 			recodingGroup.SetActive(true);
 			recodingGroup.GetComponent<RecordGroup>().StartRecord();
-            StartCoroutine(RecordingCounter());
+            recordingCounter = StartCoroutine(RecordingCounter());
 		}
     }
 
