@@ -221,8 +221,7 @@ public class RealtekSettingController : MonoBehaviour {
         HUDError("设置失败");
       }
     });
-    ShowToast("设置信道成功");
-    HUDSuccess("设置信道成功");
+    ShowToast("正在设置");
     Invoke("LoadNotRightWifiScene", 4);
   }
 
@@ -237,8 +236,7 @@ public class RealtekSettingController : MonoBehaviour {
         ShowToast("设置失败");
       }
     });
-    ShowToast("设置信道成功");
-    HUDSuccess("设置信道成功");
+    ShowToast("正在设置");
     Invoke("LoadNotRightWifiScene", 4);
   }
 

@@ -233,6 +233,7 @@ public class RealtekTests : IDisposable
 		s.delayDropdown.value = 3;
 		Assert.Equal((1, 15), (PlayerPrefs.GetInt("Realtek_Mute"), PlayerPrefs.GetInt("Realtek_Delay")));
 		s.channelDropdown.value = 10;
+		Assert.EndsWith("Progress 正在设置", Shown()); // until the camera answers
 		var t0 = Time.time;
 		Assert.True(EngineHost.RunUntil(() => camera.Channel == 11));
 		s.protocolDropdown.value = 0;
