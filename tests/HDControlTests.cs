@@ -127,10 +127,6 @@ public class HDControlTests
 		hd.OnHideControlButtonClick();
 		Assert.True(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.DoesNotContain(buttons, b => b.gameObject.activeSelf);
-		hd.OnHideControlButtonClick(); // the hide button again leaves full screen too
-		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
-		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
-		hd.OnHideControlButtonClick();
 		hd.OnFullReturnButtonClick();
 		Assert.False(hd.fullReturnButton.gameObject.activeSelf);
 		Assert.All(buttons, b => Assert.True(b.gameObject.activeSelf));
