@@ -52,7 +52,6 @@ public class Realtek_SYSAREN_Controller : ProtocolController
     public Text usedTimeText;
     private int usedSendCount = 0;
     public int maxSendCount = 5;
-    private float startTime;
     private float endTime;
 
     private SYSAREN_Protocol protocol;
