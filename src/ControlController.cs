@@ -434,7 +434,7 @@ public class ControlController : MonoBehaviour
             if (protocolController == null)
             {
                 GameObject obj2 = Instantiate(jieLiProtocolObj) as GameObject;
-                MELVATIA_SYSAREN_Controller jl = obj2.GetComponent<MELVATIA_SYSAREN_Controller>();
+                JL_SYSAREN_Controller jl = obj2.GetComponent<JL_SYSAREN_Controller>();
                 jl.leftJoystick = leftJoystick;
                 jl.rightJoystick = rightJoystick;
                 jl.recodingGroup = recodingGroup;
@@ -656,9 +656,9 @@ public class ControlController : MonoBehaviour
             controlWrapper.gameObject.SetActive(true);
             showHideButton.GetComponentInChildren<Text>(true).text = "On";
 
-            if (protocolController is MELVATIA_SYSAREN_Controller)
+            if (protocolController is JL_SYSAREN_Controller)
             {
-                MELVATIA_SYSAREN_Controller jl = protocolController as MELVATIA_SYSAREN_Controller;
+                JL_SYSAREN_Controller jl = protocolController as JL_SYSAREN_Controller;
                 jl.pause = false;
             }
             else if (protocolController is Realtek_SYSAREN_Controller)
@@ -674,9 +674,9 @@ public class ControlController : MonoBehaviour
             hideCoroutine = StartCoroutine(ScheduleHideViews());
             showHideButton.GetComponentInChildren<Text>(true).text = "Off";
 
-			if(protocolController is MELVATIA_SYSAREN_Controller)
+			if(protocolController is JL_SYSAREN_Controller)
 			{
-				MELVATIA_SYSAREN_Controller jl = protocolController as MELVATIA_SYSAREN_Controller;
+				JL_SYSAREN_Controller jl = protocolController as JL_SYSAREN_Controller;
 				jl.pause = true;
 			}
             else if (protocolController is Realtek_SYSAREN_Controller)

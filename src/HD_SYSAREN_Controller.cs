@@ -1,5 +1,5 @@
 /*
- * The JieLi protocol controller of the HD control screen: MELVATIA's controller with the bottom
+ * The JieLi protocol controller of the HD control screen: JL_SYSAREN_Controller with the bottom
  * panel's On/Off switch (control frames go out only while it is on), SD card recording and
  * one-key return, and the voice image shown while listening.
  */
@@ -7,7 +7,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class HD_SYSAREN_Controller : MELVATIA_SYSAREN_Controller
+public class HD_SYSAREN_Controller : JL_SYSAREN_Controller
 {
     public GameObject cardRecodingGroup;
     public CanvasGroup bottomWrapper;

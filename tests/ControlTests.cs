@@ -15,7 +15,7 @@ public class ControlTests : IDisposable
 {
 	readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
 	ControlController cc;
-	MELVATIA_SYSAREN_Controller jl;
+	JL_SYSAREN_Controller jl;
 	JLRemoteDevice device => JLRemoteDevice.GetInstance();
 	static SYSAREN_Protocol P => SYSAREN_Protocol.Instance;
 
@@ -67,7 +67,7 @@ public class ControlTests : IDisposable
 		var dev = Scene.Object("JLDevice", prefabs.transform, typeof(NativeHelper), typeof(JLRemoteDevice));
 		dev.GetComponent<JLRemoteDevice>().allowVerifyDevice = verify;
 		var proto = Scene.Object("JLProtocol", prefabs.transform, typeof(NativeHelper));
-		var m = proto.AddComponent<MELVATIA_SYSAREN_Controller>();
+		var m = proto.AddComponent<JL_SYSAREN_Controller>();
 		(m.toastPrefab, m.leftJoystickPostion, m.rightJoystickPostion) = (toast, new Vector2(-400, 0), new Vector3(400, 0));
 		var view = Scene.Object("JLRTView", prefabs.transform);
 		Scene.Fill(view.AddComponent<JLRTPlayControl>(), "remoteDevice");
@@ -94,7 +94,7 @@ public class ControlTests : IDisposable
 		cc.dataClient.data = ""; // a serialized string field is never null
 		cc.showHideButton.onClick.AddListener(cc.OnHideControlButtonClick); // wired in the scene
 		go.SetActive(true);
-		jl = GameObject.Find("JLProtocol(Clone)").GetComponent<MELVATIA_SYSAREN_Controller>();
+		jl = GameObject.Find("JLProtocol(Clone)").GetComponent<JL_SYSAREN_Controller>();
 	}
 
 	// The non-empty datagrams the camera's UDP port gets while the app runs for seconds (real time).

@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class MELVATIA_SYSAREN_Controller : ProtocolController
+public class JL_SYSAREN_Controller : ProtocolController
 {
     public JLRemoteDevice remoteDevice;
     public JLRTPlayControl rtPlayControl;
