@@ -429,12 +429,12 @@ public class ControlController : MonoBehaviour
             }
             if (JLRemoteDevice.GetInstance() == null)
             {
-                GameObject obj = Instantiate(jieLiDeviceObj) as GameObject;
+                Instantiate(jieLiDeviceObj);
             }
             if (protocolController == null)
             {
-                GameObject obj2 = Instantiate(jieLiProtocolObj) as GameObject;
-                JL_SYSAREN_Controller jl = obj2.GetComponent<JL_SYSAREN_Controller>();
+                GameObject protocolObj = Instantiate(jieLiProtocolObj);
+                JL_SYSAREN_Controller jl = protocolObj.GetComponent<JL_SYSAREN_Controller>();
                 jl.leftJoystick = leftJoystick;
                 jl.rightJoystick = rightJoystick;
                 jl.recodingGroup = recodingGroup;
@@ -445,13 +445,13 @@ public class ControlController : MonoBehaviour
                 jl.isDefaultLowSpeed = isDefaultLowSpeed;
                 protocolController = jl;
 
-                GameObject obj3 = Instantiate(jieLiRTViewObj) as GameObject;
-                obj3.transform.SetParent(background);
-                RectTransform rect = obj3.GetComponent<RectTransform>();
+                GameObject rtViewObj = Instantiate(jieLiRTViewObj);
+                rtViewObj.transform.SetParent(background);
+                RectTransform rect = rtViewObj.GetComponent<RectTransform>();
                 rect.offsetMin = new Vector2(0, 0);
                 rect.offsetMax = new Vector2(0, 0);
                 rect.localScale = new Vector3(1, 1, 1);
-                jl.rtPlayControl = obj3.GetComponent<JLRTPlayControl>();
+                jl.rtPlayControl = rtViewObj.GetComponent<JLRTPlayControl>();
                 jl.rtPlayControl.fpsText = fpsText;
 
                 usedTimeText.gameObject.SetActive(false);
@@ -476,12 +476,12 @@ public class ControlController : MonoBehaviour
             }
             if (RealtekRemoteDevice.GetInstance() == null)
             {
-                GameObject obj = Instantiate(realtekDeviceObj) as GameObject;
+                Instantiate(realtekDeviceObj);
             }
             if (protocolController == null)
             {
-                GameObject obj2 = Instantiate(realtekprotocolObj) as GameObject;
-                Realtek_SYSAREN_Controller rk = obj2.GetComponent<Realtek_SYSAREN_Controller>();
+                GameObject protocolObj = Instantiate(realtekprotocolObj);
+                Realtek_SYSAREN_Controller rk = protocolObj.GetComponent<Realtek_SYSAREN_Controller>();
                 rk.leftJoystick = leftJoystick;
                 rk.rightJoystick = rightJoystick;
                 rk.recodingGroup = recodingGroup;
@@ -491,13 +491,13 @@ public class ControlController : MonoBehaviour
 
                 protocolController = rk;
 
-                GameObject obj3 = Instantiate(realtekRTViewObj) as GameObject;
-                obj3.transform.SetParent(background);
-                RectTransform rect = obj3.GetComponent<RectTransform>();
+                GameObject rtViewObj = Instantiate(realtekRTViewObj);
+                rtViewObj.transform.SetParent(background);
+                RectTransform rect = rtViewObj.GetComponent<RectTransform>();
                 rect.offsetMin = new Vector2(0, 0);
                 rect.offsetMax = new Vector2(0, 0);
                 rect.localScale = new Vector3(1, 1, 1);
-                rk.rtPlayControl = obj3.GetComponent<RealtekRTPlayControl>();
+                rk.rtPlayControl = rtViewObj.GetComponent<RealtekRTPlayControl>();
                 rk.rtPlayControl.fpsText = fpsText;
                 rk.rtPlayControl.delayText = delayText;
             }
