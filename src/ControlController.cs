@@ -694,7 +694,6 @@ public class ControlController : MonoBehaviour
 
     public void HideViews()
     {
-        int hide = PlayerPrefs.GetInt("hide_control");
         if (!controlWrapper.gameObject.activeSelf)
         {
             topBarGroup.alpha = 0;
@@ -710,7 +709,6 @@ public class ControlController : MonoBehaviour
 
     public void ShowViews()
     {
-        int hide = PlayerPrefs.GetInt("hide_control");
         if (!controlWrapper.gameObject.activeSelf)
         {
             topBarGroup.alpha = 1;
