@@ -700,9 +700,9 @@ public class ControlController : MonoBehaviour
 
             borderGroup.alpha = 0;
             Button[] buttons = topBarGroup.GetComponentsInChildren<Button>();
-            foreach (Button b in buttons)
+            foreach (Button button in buttons)
             {
-                b.interactable = false;
+                button.interactable = false;
             }
         }
     }
@@ -714,14 +714,14 @@ public class ControlController : MonoBehaviour
             topBarGroup.alpha = 1;
             borderGroup.alpha = 1;
             Button[] buttons = topBarGroup.GetComponentsInChildren<Button>();
-            foreach (Button b in buttons)
+            foreach (Button button in buttons)
             {
-                if (b == showHideButton && protocolController != null && protocolController.vrMode == true)
+                if (button == showHideButton && protocolController != null && protocolController.vrMode == true)
                 {
-                    b.interactable = false;
+                    button.interactable = false;
                 }
                 else
-                    b.interactable = true;
+                    button.interactable = true;
             }
         }
     }
