@@ -1072,15 +1072,15 @@ public class JL_SYSAREN_Controller : ProtocolController
         }
     }
 
-    public T GetComponentInChild<T>(Component com) where T : Component
+    public T GetComponentInChild<T>(Component parent) where T : Component
     {
-        T[] coms = com.GetComponentsInChildren<T>(true);
+        T[] components = parent.GetComponentsInChildren<T>(true);
 
-        foreach (var IM in coms)
+        foreach (var component in components)
         {
-            if (IM.gameObject != com.gameObject)
+            if (component.gameObject != parent.gameObject)
             {
-                return IM;
+                return component;
             }
         }
         return null;
