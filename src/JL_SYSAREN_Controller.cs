@@ -664,19 +664,19 @@ public class JL_SYSAREN_Controller : ProtocolController
             protocol.ELE = (byte)ele;
         }
 
-        int minORange = 128 - (int)(128f * (rotateValues[speedIndex]));
-        int maxORange = 128 + (int)(128f * (rotateValues[speedIndex]));
+        int minRuddRange = 128 - (int)(128f * (rotateValues[speedIndex]));
+        int maxRuddRange = 128 + (int)(128f * (rotateValues[speedIndex]));
         Debug.Log("rotateValues [speedIndex]" + rotateValues[speedIndex]);
-        Debug.Log("mino = " + minORange + "maxo = " + maxORange);
+        Debug.Log("mino = " + minRuddRange + "maxo = " + maxRuddRange);
 
         protocol.THR = (byte)Mathf.Min((leftJoystick.Vertical() + 1f) / 2f * 256, 255f);
-        int RUDD = (int)(((leftJoystick.Horizontal() + 1f) / 2f * (maxORange - minORange) + minORange));
+        int RUDD = (int)(((leftJoystick.Horizontal() + 1f) / 2f * (maxRuddRange - minRuddRange) + minRuddRange));
         Debug.Log("RUDDsss = " + RUDD);
-        bool reverttran = false;
+        bool ruddAboveMiddle = false;
 
         if (RUDD > 128)
         {
-            reverttran = true;
+            ruddAboveMiddle = true;
         }
         if (RUDD >= 123 && RUDD <= 131)
         {
@@ -721,7 +721,7 @@ public class JL_SYSAREN_Controller : ProtocolController
 
         if (beginRotate)
         {
-            if (reverttran)
+            if (ruddAboveMiddle)
             {
                 protocol.RUDD = 255;
             }
