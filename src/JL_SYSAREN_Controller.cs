@@ -741,22 +741,22 @@ public class JL_SYSAREN_Controller : ProtocolController
         {
             if (rightJoystick.Horizontal() >= 0.75f)
             {
-                protocol.AIL = (byte)255;
+                protocol.AIL = 255;
                 beingTurnOut = true;
             }
             else if (rightJoystick.Horizontal() <= -0.75f)
             {
-                protocol.AIL = (byte)0;
+                protocol.AIL = 0;
                 beingTurnOut = true;
             }
             else if (rightJoystick.Vertical() >= 0.75f)
             {
-                protocol.ELE = (byte)255;
+                protocol.ELE = 255;
                 beingTurnOut = true;
             }
             else if (rightJoystick.Vertical() <= -0.75f)
             {
-                protocol.ELE = (byte)0;
+                protocol.ELE = 0;
                 beingTurnOut = true;
             }
             protocol.FLAG |= (byte)TURN_OUT;
