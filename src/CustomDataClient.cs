@@ -35,7 +35,7 @@ public class CustomDataClient : MonoBehaviour {
 
     // Use this for initialization
     void Start () {
-        androidThread = new Thread (newThread);
+        androidThread = new Thread (SendLoop);
         isStared = true;
         androidThread.Start ();
     }
@@ -46,7 +46,7 @@ public class CustomDataClient : MonoBehaviour {
         Debug.Log ("多线程停止退出");
     }
 
-    private void newThread () {
+    private void SendLoop () {
         while (isStared && androidThread == Thread.CurrentThread) {
             Thread.Sleep ((int) (duration * 1000.0f));
             lock (received) {
@@ -94,7 +94,7 @@ public class CustomDataClient : MonoBehaviour {
         isInited = true;
         isStared = false;
 
-        androidThread = new Thread (newThread);
+        androidThread = new Thread (SendLoop);
         isStared = true;
         androidThread.Start ();
 
@@ -113,12 +113,12 @@ public class CustomDataClient : MonoBehaviour {
                     continue;
                 }
 
-                int recive = socket.ReceiveFrom (buffer, ref from);
+                int length = socket.ReceiveFrom (buffer, ref from);
 
                 Debug.Log ("收到Socket数据！！！");
 
-                byte [] packet = new byte [recive];
-                Array.Copy (buffer, packet, recive);
+                byte [] packet = new byte [length];
+                Array.Copy (buffer, packet, length);
                 received.Enqueue (packet);
             }
         }
