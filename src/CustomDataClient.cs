@@ -129,9 +129,8 @@ public class CustomDataClient : MonoBehaviour {
     }
     public void Send (byte[] data) {
         Debug.Log("Send: " + data);
-        byte[] bytes = data;
         lock (received) {
-            socket.SendTo (bytes, bytes.Length, SocketFlags.None, endPoint);
+            socket.SendTo (data, data.Length, SocketFlags.None, endPoint);
         }
     }
 
