@@ -347,10 +347,10 @@ public class RealtekRemoteDevice : MonoBehaviour
 
         obj["data"] = data;
 
-        string testStr = Json.Serialize(obj);
+        string postData = Json.Serialize(obj);
         Debug.Log("SetResolution:");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/stream.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/stream.cgi", postData, finished));
 
     }
 
@@ -368,10 +368,10 @@ public class RealtekRemoteDevice : MonoBehaviour
         data["fps"] = frameRate;
         obj["data"] = data;
 
-        string testStr = Json.Serialize(obj);
+        string postData = Json.Serialize(obj);
         Debug.Log("SetFrameRate");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/stream.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/stream.cgi", postData, finished));
 
     }
 
@@ -384,11 +384,11 @@ public class RealtekRemoteDevice : MonoBehaviour
         Dictionary<string, object> data = new Dictionary<string, object>();
         data["bitRate"] = bitRate;
         obj["data"] = data;
-        string testStr = Json.Serialize(obj);
+        string postData = Json.Serialize(obj);
         Debug.Log("SetBitRate");
-        Debug.Log(testStr);
+        Debug.Log(postData);
         
-        StartCoroutine(_post("/cgi-bin/stream.cgi", testStr, finished));
+        StartCoroutine(_post("/cgi-bin/stream.cgi", postData, finished));
 
     }
 
@@ -400,11 +400,11 @@ public class RealtekRemoteDevice : MonoBehaviour
         jo.Add("stream", "profile1");
         jo.Add("data", new string[] { });
 
-        string testStr = Json.Serialize(jo);
+        string postData = Json.Serialize(jo);
         Debug.Log("GetStreamProfile1");
-        Debug.Log(testStr);
+        Debug.Log(postData);
 
-        StartCoroutine(_post("/cgi-bin/stream.cgi", testStr, finished));
+        StartCoroutine(_post("/cgi-bin/stream.cgi", postData, finished));
     }
 
 
@@ -415,10 +415,10 @@ public class RealtekRemoteDevice : MonoBehaviour
         jo.Add("command", "getStatus");
         jo.Add("data", new string[] { "sysInfo" });
 
-        string testStr = Json.Serialize(jo);
+        string postData = Json.Serialize(jo);
         Debug.Log("GetStatus");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/status.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/status.cgi", postData, finished));
 
     }
 
@@ -430,10 +430,10 @@ public class RealtekRemoteDevice : MonoBehaviour
         var jo = new Dictionary<string, object>();
         jo.Add("command", "getInfo");
 
-        string testStr = Json.Serialize(jo);
+        string postData = Json.Serialize(jo);
         Debug.Log("getInfo");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/storage.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/storage.cgi", postData, finished));
 
 
     }
@@ -475,9 +475,9 @@ public class RealtekRemoteDevice : MonoBehaviour
 
     public void resetDevice(Finished finished)
     {
-        string testStr = "{\"command\":\"reboot\"}";
+        string postData = "{\"command\":\"reboot\"}";
 
-        StartCoroutine(_post("/cgi-bin/reboot.cgi", testStr, finished));
+        StartCoroutine(_post("/cgi-bin/reboot.cgi", postData, finished));
     }
 
 
@@ -488,10 +488,10 @@ public class RealtekRemoteDevice : MonoBehaviour
         jo.Add("command", "getInfo");
         jo.Add("data", new string[] { "softapInfo" });
 
-        string testStr = Json.Serialize(jo);
+        string postData = Json.Serialize(jo);
         Debug.Log("GetSoftApInfo");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/network.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/network.cgi", postData, finished));
     }
 
     public void SetSoftApInfo(Dictionary<string, object> info, Finished finished)
@@ -503,10 +503,10 @@ public class RealtekRemoteDevice : MonoBehaviour
         data.Add("softapInfo", info);
         jo.Add("data", data);
 
-        string testStr = Json.Serialize(jo);
+        string postData = Json.Serialize(jo);
         Debug.Log("SetInfo");
-        Debug.Log(testStr);
-        StartCoroutine(_post("/cgi-bin/network.cgi", testStr, finished));
+        Debug.Log(postData);
+        StartCoroutine(_post("/cgi-bin/network.cgi", postData, finished));
     }
 
 
@@ -520,9 +520,9 @@ public class RealtekRemoteDevice : MonoBehaviour
         obj.Add("command", "setTime");
         obj.Add("data", time);
 
-        string testStr = Json.Serialize(obj);
+        string postData = Json.Serialize(obj);
 
-        StartCoroutine(_post("/cgi-bin/time.cgi", testStr, finished));
+        StartCoroutine(_post("/cgi-bin/time.cgi", postData, finished));
     }
 
 
