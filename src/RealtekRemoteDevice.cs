@@ -32,8 +32,7 @@ public class RealtekRemoteDevice : MonoBehaviour
         get
         {
             string wifiName = nativeHelper.GetWifiSSID();
-            string address = urlBase;
-            return address.Replace("http", "rtsp") + ":43794/profile1";
+            return urlBase.Replace("http", "rtsp") + ":43794/profile1";
         }
     }
 
