@@ -126,11 +126,11 @@ public class RealtekRemoteDevice : MonoBehaviour
     private Dictionary<string, string> SplitAuthFileds(string auth)
     {
         Dictionary<string, string> ret = new Dictionary<string, string>();
-        string[] tmpArray = Regex.Split(auth, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
-        foreach (string str in tmpArray)
+        string[] pairs = Regex.Split(auth, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
+        foreach (string pair in pairs)
         {
-            string[] strArray = str.Trim().Split(new char[] { '=' }, 2);
-            ret.Add(strArray[0], strArray[1].Replace("\"", string.Empty));
+            string[] keyValue = pair.Trim().Split(new char[] { '=' }, 2);
+            ret.Add(keyValue[0], keyValue[1].Replace("\"", string.Empty));
         }
         return ret;
     }
