@@ -629,8 +629,8 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 					{ "command", "setParam"},
 					{"data", protocol.data}
 				});
-            string name = GetComponent<NativeHelper>().GetWifiSSID();
-			if (App.isRealtekWifi(name)) {
+            string wifiName = GetComponent<NativeHelper>().GetWifiSSID();
+			if (App.isRealtekWifi(wifiName)) {
 				if (!pause && usedSendCount < maxSendCount)
 				{
 					Debug.Log("发送数据");
