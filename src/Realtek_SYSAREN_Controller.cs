@@ -642,7 +642,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 							Debug.LogError("Post error: " + error);
 						}
 						endTime = Time.timeSinceLevelLoad;
-						float timeDiff = (float)(endTime - sendTime); 
+						float timeDiff = endTime - sendTime; 
 						usedTimeText.text = "用时: " + ((int) (timeDiff * 1000)) + "ms";
 						usedSendCount--;
 					});
