@@ -480,11 +480,11 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 	{
 		if (GravityMode)
 		{
-			var xEuler = Input.acceleration.x;
-			var yEuler = Input.acceleration.y;
-			var zEuler = Input.acceleration.z;	
-			Debug.Log("x: " + xEuler + " y: " + yEuler + " z: " + zEuler);
-            rightJoystick.InputVector = new Vector2(xEuler, yEuler);
+			var xAcceleration = Input.acceleration.x;
+			var yAcceleration = Input.acceleration.y;
+			var zAcceleration = Input.acceleration.z;	
+			Debug.Log("x: " + xAcceleration + " y: " + yAcceleration + " z: " + zAcceleration);
+            rightJoystick.InputVector = new Vector2(xAcceleration, yAcceleration);
 		}
 
         if (!beingTurnOut)
