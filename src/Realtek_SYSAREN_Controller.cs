@@ -492,25 +492,25 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             //0: 30%Speed
             //1: 60%Speed
             //2: 100%Speed
-            int diff = 128 - (int)(128 * speedValues[speedIndex]);
+            int min = 128 - (int)(128 * speedValues[speedIndex]);
             int max = 128 + (int)(128 * speedValues[speedIndex]);
             if(pocketSphinx != null)
             {
                 if (pocketSphinx.isRecognizing)
                 {
-                    diff = 77;
+                    min = 77;
                     max = 179;
                 }
             }
 
             if (drawingMode)
             {
-                diff = 96;
+                min = 96;
                 max = 160;
             }
             
-            int AIL = (int)((rightJoystick.Horizontal() + 1f) / 2f * (max - diff) + diff);
-            int ELE = (int)((rightJoystick.Vertical() + 1f) / 2f * (max - diff) + diff);
+            int AIL = (int)((rightJoystick.Horizontal() + 1f) / 2f * (max - min) + min);
+            int ELE = (int)((rightJoystick.Vertical() + 1f) / 2f * (max - min) + min);
             AIL = AIL + uiState.AILSeekbarValue * perParameters;
             if (AIL < 128) {
                 AIL = AIL - 1;
