@@ -262,11 +262,11 @@ public class RealtekRTPlayControl : MonoBehaviour
 
     public void takePhoto()
     {
-        StartCoroutine(UploadPNG());
+        StartCoroutine(SaveScreenshot());
     }
 
 
-    IEnumerator UploadPNG()
+    IEnumerator SaveScreenshot()
     {
         yield return new WaitForEndOfFrame();
         int width = Screen.width;
