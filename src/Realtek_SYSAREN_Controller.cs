@@ -480,11 +480,11 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 	{
 		if (GravityMode)
 		{
-			var xEuler = Input.acceleration.x;
-			var yEuler = Input.acceleration.y;
-			var zEuler = Input.acceleration.z;	
-			Debug.Log("x: " + xEuler + " y: " + yEuler + " z: " + zEuler);
-            rightJoystick.InputVector = new Vector2(xEuler, yEuler);
+			var xAcceleration = Input.acceleration.x;
+			var yAcceleration = Input.acceleration.y;
+			var zAcceleration = Input.acceleration.z;	
+			Debug.Log("x: " + xAcceleration + " y: " + yAcceleration + " z: " + zAcceleration);
+            rightJoystick.InputVector = new Vector2(xAcceleration, yAcceleration);
 		}
 
         if (!beingTurnOut)
@@ -492,25 +492,25 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             //0: 30%Speed
             //1: 60%Speed
             //2: 100%Speed
-            int diff = 128 - (int)(128 * speedValues[speedIndex]);
+            int min = 128 - (int)(128 * speedValues[speedIndex]);
             int max = 128 + (int)(128 * speedValues[speedIndex]);
             if(pocketSphinx != null)
             {
                 if (pocketSphinx.isRecognizing)
                 {
-                    diff = 77;
+                    min = 77;
                     max = 179;
                 }
             }
 
             if (drawingMode)
             {
-                diff = 96;
+                min = 96;
                 max = 160;
             }
             
-            int AIL = (int)((rightJoystick.Horizontal() + 1f) / 2f * (max - diff) + diff);
-            int ELE = (int)((rightJoystick.Vertical() + 1f) / 2f * (max - diff) + diff);
+            int AIL = (int)((rightJoystick.Horizontal() + 1f) / 2f * (max - min) + min);
+            int ELE = (int)((rightJoystick.Vertical() + 1f) / 2f * (max - min) + min);
             AIL = AIL + uiState.AILSeekbarValue * perParameters;
             if (AIL < 128) {
                 AIL = AIL - 1;
@@ -629,8 +629,8 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 					{ "command", "setParam"},
 					{"data", protocol.data}
 				});
-            string name = GetComponent<NativeHelper>().GetWifiSSID();
-			if (App.isRealtekWifi(name)) {
+            string wifiName = GetComponent<NativeHelper>().GetWifiSSID();
+			if (App.isRealtekWifi(wifiName)) {
 				if (!pause && usedSendCount < maxSendCount)
 				{
 					Debug.Log("发送数据");
@@ -642,7 +642,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 							Debug.LogError("Post error: " + error);
 						}
 						endTime = Time.timeSinceLevelLoad;
-						float timeDiff = (float)(endTime - sendTime); 
+						float timeDiff = endTime - sendTime; 
 						usedTimeText.text = "用时: " + ((int) (timeDiff * 1000)) + "ms";
 						usedSendCount--;
 					});
