@@ -381,8 +381,8 @@ public class HDControlController : MonoBehaviour
 
             if (protocolController == null)
             {
-                GameObject objg = GameObject.Instantiate(jieLiProtocolObj);
-                var pc = objg.GetComponent<HD_SYSAREN_Controller>();
+                GameObject protocolObj = GameObject.Instantiate(jieLiProtocolObj);
+                var pc = protocolObj.GetComponent<HD_SYSAREN_Controller>();
                 pc.leftJoystick = leftJoystick;
                 pc.rightJoystick = rightJoystick;
 
@@ -392,13 +392,13 @@ public class HDControlController : MonoBehaviour
 
                 protocolController = pc;
 
-                GameObject obj1 = GameObject.Instantiate(jieLiRTViewObj);
-                obj1.transform.SetParent(background);
-                RectTransform comp = (RectTransform)obj1.GetComponent<RectTransform>();
-                comp.offsetMin = new Vector2(0, 0);
-                comp.offsetMax = new Vector2(0, 0);
-                comp.localScale = new Vector3(1.0f, 1.0f, 1.0f);
-                pc.rtPlayControl = obj1.GetComponent<JLRTPlayControl>();
+                GameObject rtViewObj = GameObject.Instantiate(jieLiRTViewObj);
+                rtViewObj.transform.SetParent(background);
+                RectTransform rtViewRect = rtViewObj.GetComponent<RectTransform>();
+                rtViewRect.offsetMin = new Vector2(0, 0);
+                rtViewRect.offsetMax = new Vector2(0, 0);
+                rtViewRect.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+                pc.rtPlayControl = rtViewObj.GetComponent<JLRTPlayControl>();
 
                 pc.rtPlayControl.fpsText = this.fpsText;
 
