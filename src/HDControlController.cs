@@ -376,7 +376,7 @@ public class HDControlController : MonoBehaviour
 
             if (JLRemoteDevice.GetInstance() == null)
             {
-                GameObject obj = GameObject.Instantiate(jieLiDeviceObj);
+                GameObject.Instantiate(jieLiDeviceObj);
             }
 
             if (protocolController == null)
@@ -421,7 +421,7 @@ public class HDControlController : MonoBehaviour
 
             if (RealtekRemoteDevice.GetInstance() == null)
             {
-                GameObject obj = GameObject.Instantiate(realtekDeviceObj);
+                GameObject.Instantiate(realtekDeviceObj);
             }
         }
 
