@@ -170,8 +170,7 @@ public class VideoHandler : MonoBehaviour
     public void OnReceive(JLMessage msg)
     {
         // Keeps every earlier reply and adds the new one on its own line.
-        string s = msgText.text + "\n" + msg.ToString();
-        msgText.text = s;
+        msgText.text = msgText.text + "\n" + msg.ToString();
     }
 
 }

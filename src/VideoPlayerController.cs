@@ -111,8 +111,7 @@ public class VideoPlayerController : MonoBehaviour
 				long hour = second / (60 * 60);
 				long minute = (second - hour * 60 * 60) / 60;
 				second = (second - hour * 60 * 60 - minute * 60);
-				string result = hour + ":" + (minute < 10 ? "0" : "") + minute + ":" + (second < 10 ? "0" : "") + second;
-				return result;
+				return hour + ":" + (minute < 10 ? "0" : "") + minute + ":" + (second < 10 ? "0" : "") + second;
 		}
 
 		public void OnVideoReady ()
