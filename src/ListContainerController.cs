@@ -77,7 +77,7 @@ public class ListContainerController : MonoBehaviour {
 
 	void test(){
 		for (int i = 0; i < 10; i++) {
-			GameObject item = Instantiate (itemPrefab) as GameObject;
+			GameObject item = Instantiate (itemPrefab);
 
 			listView.AddItem (item);
 		}
@@ -144,7 +144,7 @@ public class ListContainerController : MonoBehaviour {
 
 
 	public void AddItem(string name){
-		GameObject item = Instantiate (itemPrefab) as GameObject;
+		GameObject item = Instantiate (itemPrefab);
 		item.GetComponent<ListItem> ().nameText.text = name.Substring (name.LastIndexOf ('/') + 1);
 		item.GetComponent<ListItem> ().topGroup.alpha = 0;
 		item.GetComponent<ListItem> ().checkbox.color = new Color(255,255,255,0);
@@ -252,7 +252,7 @@ public class ListContainerController : MonoBehaviour {
         if (string.IsNullOrEmpty (www.error)) {
             Texture2D texture = new Texture2D(1, 1);
             Debug.Log ("texture width: " + texture.width + " height: " + texture.height);
-            GameObject imagePreview = GameObject.Instantiate(imagePreviewPrefab) as GameObject;
+            GameObject imagePreview = GameObject.Instantiate(imagePreviewPrefab);
 			ImagePreview preview = imagePreview.GetComponent<ImagePreview> ();
 			preview.texture = texture;
             if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.SDCard)
