@@ -377,14 +377,14 @@ public class ListContainerController : MonoBehaviour {
 					string videoPath = mediaBrowserController.mediaPath + "/" + file.name;
 					Debug.Log ("videoPath: " + videoPath + " sdcard path: " + file.name);
 					GameObject hudObj = GameObject.Instantiate(mediaBrowserController.hudWithActionPrefab);
-					Button actionButton = hudObj.GetComponentInChildren<Button> ();
+					Button cancelButton = hudObj.GetComponentInChildren<Button> ();
 					HUD hud = hudObj.GetComponent<HUD>();
 					hud.message = "";
 					hud.Show ();
 					FtpFile downloadFile = file;
 					CustomFtp ftp = new CustomFtp(App.JL_FTP_ADDRESS, App.JL_FTP_USER, App.JL_FTP_PASS);
 
-					actionButton.onClick.AddListener (delegate {
+					cancelButton.onClick.AddListener (delegate {
 						ftp.cancelDownload = true;
 					});
 
@@ -402,7 +402,7 @@ public class ListContainerController : MonoBehaviour {
 						if (suc) {
 
 							Looper.RunInMainThread (delegate {
-								actionButton.gameObject.SetActive (false);
+								cancelButton.gameObject.SetActive (false);
 								hud.message = I18n.Instance.s ("DownloadFinished");
 								hud.type = HUD.Type.Success;
 								hud.Hide (2);
@@ -411,7 +411,7 @@ public class ListContainerController : MonoBehaviour {
 							});
 						} else {
 							Looper.RunInMainThread (delegate {
-								actionButton.gameObject.SetActive (false);
+								cancelButton.gameObject.SetActive (false);
 								hud.message = I18n.Instance.s (ftp.cancelDownload ? "Canceled" : "Error");
 								hud.type = HUD.Type.Error;
 								hud.Hide (2);
