@@ -178,7 +178,6 @@ public class ListContainerController : MonoBehaviour {
 				} else {
 					//sdcard
 					//check if file exist first;
-					string folder = getFileFolder (name);
 					string fileName = getFileName (name);
 
 					string localPath = mediaBrowserController.mediaPath + "/" + fileName;
@@ -372,8 +371,6 @@ public class ListContainerController : MonoBehaviour {
 			foreach (FtpFile file in ftpFiles) {
 				if (file.path.Equals (downloadPath)) {
 					//Download file;
-					string folder = getFileFolder (downloadPath);
-					string fileName = getFileName (downloadPath);
 					string videoPath = mediaBrowserController.mediaPath + "/" + file.name;
 					Debug.Log ("videoPath: " + videoPath + " sdcard path: " + file.name);
 					GameObject hudObj = GameObject.Instantiate(mediaBrowserController.hudWithActionPrefab);
