@@ -59,7 +59,7 @@ public class CustomFtp
 			
 			ftpRequest.Method = "LIST";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			//4.获取到一个Stream对象，该对象包含了FTP中当前目录的目录和文件信息
 			ftpStream = ftpResponse.GetResponseStream ();
@@ -156,7 +156,7 @@ public class CustomFtp
 			//指定执行什么命令
 			ftpRequest.Method = "RETR";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			ftpStream = ftpResponse.GetResponseStream ();
 			
@@ -229,7 +229,7 @@ public class CustomFtp
             //指定执行什么命令
             ftpRequest.Method = "RETR";
 
-            ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse();
+            ftpResponse = ftpRequest.GetResponse();
 
             ftpStream = ftpResponse.GetResponseStream();
 
@@ -371,7 +371,7 @@ public class CustomFtp
 			
 			ftpRequest.Method = "DELE";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			ftpResponse.Close ();
 			
