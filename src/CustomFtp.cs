@@ -31,7 +31,7 @@ public class CustomFtp
 		pass = password;
 	}
 
-	private void prepareRequest (CustomFtpRequest quest)
+	private void prepareRequest (CustomFtpRequest request)
 	{
 		//连接
 		if (!string.IsNullOrEmpty (user)) {
@@ -67,11 +67,11 @@ public class CustomFtp
 			//5.通过一个stream相关的读取，或显示方法，来打印出FTP当前目录的目录和文件信息
 			StreamReader ftpReader = new StreamReader (ftpStream);
 
-			List<string> ls = new List<string> ();
+			List<string> lines = new List<string> ();
 			try {
 				while (ftpReader.Peek () != -1) {
-					string str = ftpReader.ReadLine ();//"-rwxrwxrwx    1 0        0         1196097 Nov 17 15:40 IMG_3275.JPG";
-					ls.Add (str);
+					string line = ftpReader.ReadLine ();//"-rwxrwxrwx    1 0        0         1196097 Nov 17 15:40 IMG_3275.JPG";
+					lines.Add (line);
 				}
 				
 			} catch (Exception e) {
@@ -83,20 +83,20 @@ public class CustomFtp
 			ftpResponse.Close ();
 			ftpRequest = null;
 			
-			FtpFile[] filearr = new FtpFile[ls.Count];
+			FtpFile[] files = new FtpFile[lines.Count];
 			
 			int j = 0;
-			foreach (string s in ls) {
+			foreach (string line in lines) {
 				// The name is the rest of the line, spaces and all.
-				string[] ss = s.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+				string[] fields = line.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
 				int i = 0;
 
 				FtpFile f = new FtpFile ();
-				filearr [j++] = f;
-				foreach (string t in ss) {
-					if (!string.IsNullOrEmpty (t)) {
+				files [j++] = f;
+				foreach (string field in fields) {
+					if (!string.IsNullOrEmpty (field)) {
 						if (i == 0) {
-							if (t.StartsWith ("d")) {
+							if (field.StartsWith ("d")) {
 								f.isDir = true;
 							} else {
 								f.isDir = false;
@@ -104,33 +104,33 @@ public class CustomFtp
 						}
 						
 						if (i == 2) {
-							f.user = t;
+							f.user = field;
 						}
 						if (i == 3) {
-							f.group = t;
+							f.group = field;
 						}
 						if (i == 4) {
-							f.size = long.Parse (t);
+							f.size = long.Parse (field);
 						}
 						if (i == 5) {
-							f.month = t;
+							f.month = field;
 						}
 						if (i == 6) {
-							f.day = t;
+							f.day = field;
 						}
 						if (i == 7) {
-							f.time = t;
+							f.time = field;
 						}
 						if (i == 8) {
-							f.name = t;
-							f.path = path + t;
+							f.name = field;
+							f.path = path + field;
 						}
 						i++;
 					}
 				}
 			}
 			// A line that names no file (ls's "total" line, a line cut short) is left out.
-			return Array.FindAll (filearr, f => f.name != null);
+			return Array.FindAll (files, f => f.name != null);
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}
