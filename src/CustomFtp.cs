@@ -162,16 +162,16 @@ public class CustomFtp
 			
 			FileStream localfs = new FileStream (localFile, FileMode.Create); 
 			
-			byte[] buffercache = new byte[bufferSize]; 
-			int   readlen   =   ftpStream.Read (buffercache, 0, bufferSize); 
-			long number = readlen;
+			byte[] buffer = new byte[bufferSize]; 
+			int   readlen   =   ftpStream.Read (buffer, 0, bufferSize); 
+			long downloaded = readlen;
 			try {
 				while (readlen > 0) {
-					localfs.Write (buffercache, 0, readlen); 
-					readlen   =   ftpStream.Read (buffercache, 0, bufferSize); 
-					number += readlen;
+					localfs.Write (buffer, 0, readlen); 
+					readlen   =   ftpStream.Read (buffer, 0, bufferSize); 
+					downloaded += readlen;
 					if (callback != null) {
-						callback (number, file.size);
+						callback (downloaded, file.size);
 					}
 					if (cancelDownload)
 					{
@@ -207,15 +207,15 @@ public class CustomFtp
 
     private long bufferToLong(byte[] buf)
     {
-        long re = 0;
+        long result = 0;
 
         for (int i = buf.Length - 1; i >= 0; --i)
         {
-            re <<= 8;
-            re |= buf[i] & 0xFF;
+            result <<= 8;
+            result |= buf[i] & 0xFF;
         }
 
-        return re;
+        return result;
     }
 
     public void tryToDownloadThumbnail(FtpFile file, string localFile)
@@ -237,14 +237,14 @@ public class CustomFtp
             byte[] dataBuffer = new byte[1024 * 300];
 
             int bufferIndex = 0;
-            long number = 0;
+            long received = 0;
 
             /** 读取FTP流的字节大小*/
             int readlen = 0;
 
 
             byte[] sizeBytes = new byte[4];
-            long sizeLong = 0;
+            long thumbnailSize = 0;
 
             try
             {
@@ -252,17 +252,17 @@ public class CustomFtp
                 {
                     if (file.name.EndsWith("AVI") || file.name.EndsWith("avi"))
                     {
-                        if (number < dataBuffer.Length - 1024)
+                        if (received < dataBuffer.Length - 1024)
                         {
 
 
-                            if (number + readlen <= dataBuffer.Length)
+                            if (received + readlen <= dataBuffer.Length)
                             {
                                 //将字节 赋值到文件 读取的缓存区
-                                System.Buffer.BlockCopy(bytes, 0, dataBuffer, (int)number, readlen);
+                                System.Buffer.BlockCopy(bytes, 0, dataBuffer, (int)received, readlen);
                             }
 
-                            if (number >= 1024)
+                            if (received >= 1024)
                             {
                                 int sizeBytesIndex = -1;
                                 //查找 文件大小
@@ -279,17 +279,17 @@ public class CustomFtp
                                 if (sizeBytesIndex != -1)
                                 {
                                     System.Buffer.BlockCopy(dataBuffer, sizeBytesIndex, sizeBytes, 0, 4);
-                                    sizeLong = bufferToLong(sizeBytes);
+                                    thumbnailSize = bufferToLong(sizeBytes);
                                 }
 
-                                if (sizeLong > 0 && number >= sizeBytesIndex + sizeLong + 1024)
+                                if (thumbnailSize > 0 && received >= sizeBytesIndex + thumbnailSize + 1024)
                                 {
 
-                                    byte[] thumbnailBytes = new byte[sizeLong];//缩略图字节
+                                    byte[] thumbnailBytes = new byte[thumbnailSize];//缩略图字节
 
                                     //缩略图信息复制到缩略图字节
 
-                                    if (sizeLong + sizeBytesIndex + 4 <= dataBuffer.Length)
+                                    if (thumbnailSize + sizeBytesIndex + 4 <= dataBuffer.Length)
                                     {
                                         System.Buffer.BlockCopy(dataBuffer, sizeBytesIndex + 4, thumbnailBytes, 0, thumbnailBytes.Length);
                                     }
@@ -315,7 +315,7 @@ public class CustomFtp
                         break;
                     }
 
-                    number += readlen;
+                    received += readlen;
                 }
 
 
