@@ -236,7 +236,6 @@ public class CustomFtp
             byte[] bytes = new byte[1024];
             byte[] dataBuffer = new byte[1024 * 300];
 
-            int bufferIndex = 0;
             long received = 0;
 
             /** 读取FTP流的字节大小*/
