@@ -186,10 +186,9 @@ public class MediaBrowserController : MonoBehaviour
 	}
 
 	public List<string> GetImagePaths(){
-		string filesPath = mediaPath;
 		// GetFiles is not recursive, so thumbnails in the preview subfolder are never listed. The
 		// match is on the lowercased name ending, so "IMG.JPG" counts as a photo.
-		string[] fileEntries = Directory.GetFiles (filesPath);
+		string[] fileEntries = Directory.GetFiles (mediaPath);
 		List<string> imagePaths = new List<string> ();
 		foreach (string fileName in fileEntries) {
 			if (fileName.ToLower().EndsWith ("jpg")) {
@@ -201,8 +200,7 @@ public class MediaBrowserController : MonoBehaviour
 	}
 
 	public List<string> GetVideoPaths(){
-		string filesPath = mediaPath;
-		string[] fileEntries = Directory.GetFiles (filesPath);
+		string[] fileEntries = Directory.GetFiles (mediaPath);
 		List<string> videoPaths = new List<string> ();
 		foreach (string fileName in fileEntries) {
 			if (fileName.ToLower().EndsWith ("avi") || fileName.ToLower().EndsWith("mp4")) {
