@@ -77,7 +77,6 @@ public class ListView : MonoBehaviour {
 			for (int i= 0; i < itemList.Count; i++){
 				GameObject item = itemList [i];
 				RectTransform rect = item.GetComponent<RectTransform> ();
-				RectTransform contentRect = GetComponent<RectTransform> ();
 
 				Vector2 pos;
 				RectTransformUtility.ScreenPointToLocalPointInRectangle(
