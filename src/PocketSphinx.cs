@@ -60,13 +60,13 @@ public class PocketSphinx : MonoBehaviour
 			if (!instance)
 			{
 
-				GameObject pocketSphinxf = new GameObject("PocketSphinxObject");
-				instance = pocketSphinxf.AddComponent(typeof(PocketSphinx)) as PocketSphinx;
-				DontDestroyOnLoad(pocketSphinxf);
+				GameObject pocketSphinxObject = new GameObject("PocketSphinxObject");
+				instance = pocketSphinxObject.AddComponent(typeof(PocketSphinx)) as PocketSphinx;
+				DontDestroyOnLoad(pocketSphinxObject);
 
 				AndroidJavaClass pocketSphinxCls = new AndroidJavaClass("com.ralsaro.unity.pocketsphinx_plugin.PocketSphinxPlugin");
 				bridge = pocketSphinxCls.CallStatic<AndroidJavaObject>("getInstance");
-				bridge.Call("registerUnity", pocketSphinxf.name);
+				bridge.Call("registerUnity", pocketSphinxObject.name);
 
 			}
 
