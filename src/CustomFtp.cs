@@ -31,7 +31,7 @@ public class CustomFtp
 		pass = password;
 	}
 
-	private void prepareRequest (CustomFtpRequest quest)
+	private void prepareRequest (CustomFtpRequest request)
 	{
 		//连接
 		if (!string.IsNullOrEmpty (user)) {
@@ -59,7 +59,7 @@ public class CustomFtp
 			
 			ftpRequest.Method = "LIST";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			//4.获取到一个Stream对象，该对象包含了FTP中当前目录的目录和文件信息
 			ftpStream = ftpResponse.GetResponseStream ();
@@ -67,11 +67,11 @@ public class CustomFtp
 			//5.通过一个stream相关的读取，或显示方法，来打印出FTP当前目录的目录和文件信息
 			StreamReader ftpReader = new StreamReader (ftpStream);
 
-			List<string> ls = new List<string> ();
+			List<string> lines = new List<string> ();
 			try {
 				while (ftpReader.Peek () != -1) {
-					string str = ftpReader.ReadLine ();//"-rwxrwxrwx    1 0        0         1196097 Nov 17 15:40 IMG_3275.JPG";
-					ls.Add (str);
+					string line = ftpReader.ReadLine ();//"-rwxrwxrwx    1 0        0         1196097 Nov 17 15:40 IMG_3275.JPG";
+					lines.Add (line);
 				}
 				
 			} catch (Exception e) {
@@ -83,20 +83,20 @@ public class CustomFtp
 			ftpResponse.Close ();
 			ftpRequest = null;
 			
-			FtpFile[] filearr = new FtpFile[ls.Count];
+			FtpFile[] files = new FtpFile[lines.Count];
 			
 			int j = 0;
-			foreach (string s in ls) {
+			foreach (string line in lines) {
 				// The name is the rest of the line, spaces and all.
-				string[] ss = s.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
+				string[] fields = line.Split (new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
 				int i = 0;
 
 				FtpFile f = new FtpFile ();
-				filearr [j++] = f;
-				foreach (string t in ss) {
-					if (!string.IsNullOrEmpty (t)) {
+				files [j++] = f;
+				foreach (string field in fields) {
+					if (!string.IsNullOrEmpty (field)) {
 						if (i == 0) {
-							if (t.StartsWith ("d")) {
+							if (field.StartsWith ("d")) {
 								f.isDir = true;
 							} else {
 								f.isDir = false;
@@ -104,33 +104,33 @@ public class CustomFtp
 						}
 						
 						if (i == 2) {
-							f.user = t;
+							f.user = field;
 						}
 						if (i == 3) {
-							f.group = t;
+							f.group = field;
 						}
 						if (i == 4) {
-							f.size = long.Parse (t);
+							f.size = long.Parse (field);
 						}
 						if (i == 5) {
-							f.month = t;
+							f.month = field;
 						}
 						if (i == 6) {
-							f.day = t;
+							f.day = field;
 						}
 						if (i == 7) {
-							f.time = t;
+							f.time = field;
 						}
 						if (i == 8) {
-							f.name = t;
-							f.path = path + t;
+							f.name = field;
+							f.path = path + field;
 						}
 						i++;
 					}
 				}
 			}
 			// A line that names no file (ls's "total" line, a line cut short) is left out.
-			return Array.FindAll (filearr, f => f.name != null);
+			return Array.FindAll (files, f => f.name != null);
 		} catch (Exception e) {
 			Debug.LogError (e.ToString ());
 		}
@@ -156,22 +156,22 @@ public class CustomFtp
 			//指定执行什么命令
 			ftpRequest.Method = "RETR";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			ftpStream = ftpResponse.GetResponseStream ();
 			
 			FileStream localfs = new FileStream (localFile, FileMode.Create); 
 			
-			byte[] buffercache = new byte[bufferSize]; 
-			int   readlen   =   ftpStream.Read (buffercache, 0, bufferSize); 
-			long number = readlen;
+			byte[] buffer = new byte[bufferSize]; 
+			int   readlen   =   ftpStream.Read (buffer, 0, bufferSize); 
+			long downloaded = readlen;
 			try {
 				while (readlen > 0) {
-					localfs.Write (buffercache, 0, readlen); 
-					readlen   =   ftpStream.Read (buffercache, 0, bufferSize); 
-					number += readlen;
+					localfs.Write (buffer, 0, readlen); 
+					readlen   =   ftpStream.Read (buffer, 0, bufferSize); 
+					downloaded += readlen;
 					if (callback != null) {
-						callback (number, file.size);
+						callback (downloaded, file.size);
 					}
 					if (cancelDownload)
 					{
@@ -207,15 +207,15 @@ public class CustomFtp
 
     private long bufferToLong(byte[] buf)
     {
-        long re = 0;
+        long result = 0;
 
         for (int i = buf.Length - 1; i >= 0; --i)
         {
-            re <<= 8;
-            re |= buf[i] & 0xFF;
+            result <<= 8;
+            result |= buf[i] & 0xFF;
         }
 
-        return re;
+        return result;
     }
 
     public void tryToDownloadThumbnail(FtpFile file, string localFile)
@@ -229,22 +229,21 @@ public class CustomFtp
             //指定执行什么命令
             ftpRequest.Method = "RETR";
 
-            ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse();
+            ftpResponse = ftpRequest.GetResponse();
 
             ftpStream = ftpResponse.GetResponseStream();
 
             byte[] bytes = new byte[1024];
             byte[] dataBuffer = new byte[1024 * 300];
 
-            int bufferIndex = 0;
-            long number = 0;
+            long received = 0;
 
             /** 读取FTP流的字节大小*/
             int readlen = 0;
 
 
             byte[] sizeBytes = new byte[4];
-            long sizeLong = 0;
+            long thumbnailSize = 0;
 
             try
             {
@@ -252,17 +251,17 @@ public class CustomFtp
                 {
                     if (file.name.EndsWith("AVI") || file.name.EndsWith("avi"))
                     {
-                        if (number < dataBuffer.Length - 1024)
+                        if (received < dataBuffer.Length - 1024)
                         {
 
 
-                            if (number + readlen <= dataBuffer.Length)
+                            if (received + readlen <= dataBuffer.Length)
                             {
                                 //将字节 赋值到文件 读取的缓存区
-                                System.Buffer.BlockCopy(bytes, 0, dataBuffer, (int)number, readlen);
+                                System.Buffer.BlockCopy(bytes, 0, dataBuffer, (int)received, readlen);
                             }
 
-                            if (number >= 1024)
+                            if (received >= 1024)
                             {
                                 int sizeBytesIndex = -1;
                                 //查找 文件大小
@@ -279,17 +278,17 @@ public class CustomFtp
                                 if (sizeBytesIndex != -1)
                                 {
                                     System.Buffer.BlockCopy(dataBuffer, sizeBytesIndex, sizeBytes, 0, 4);
-                                    sizeLong = bufferToLong(sizeBytes);
+                                    thumbnailSize = bufferToLong(sizeBytes);
                                 }
 
-                                if (sizeLong > 0 && number >= sizeBytesIndex + sizeLong + 1024)
+                                if (thumbnailSize > 0 && received >= sizeBytesIndex + thumbnailSize + 1024)
                                 {
 
-                                    byte[] thumbnailBytes = new byte[sizeLong];//缩略图字节
+                                    byte[] thumbnailBytes = new byte[thumbnailSize];//缩略图字节
 
                                     //缩略图信息复制到缩略图字节
 
-                                    if (sizeLong + sizeBytesIndex + 4 <= dataBuffer.Length)
+                                    if (thumbnailSize + sizeBytesIndex + 4 <= dataBuffer.Length)
                                     {
                                         System.Buffer.BlockCopy(dataBuffer, sizeBytesIndex + 4, thumbnailBytes, 0, thumbnailBytes.Length);
                                     }
@@ -315,7 +314,7 @@ public class CustomFtp
                         break;
                     }
 
-                    number += readlen;
+                    received += readlen;
                 }
 
 
@@ -371,7 +370,7 @@ public class CustomFtp
 			
 			ftpRequest.Method = "DELE";
 			
-			ftpResponse = (CustomFtpResponse)ftpRequest.GetResponse ();
+			ftpResponse = ftpRequest.GetResponse ();
 			
 			ftpResponse.Close ();
 			

@@ -77,7 +77,7 @@ public class ListContainerController : MonoBehaviour {
 
 	void test(){
 		for (int i = 0; i < 10; i++) {
-			GameObject item = Instantiate (itemPrefab) as GameObject;
+			GameObject item = Instantiate (itemPrefab);
 
 			listView.AddItem (item);
 		}
@@ -144,7 +144,7 @@ public class ListContainerController : MonoBehaviour {
 
 
 	public void AddItem(string name){
-		GameObject item = Instantiate (itemPrefab) as GameObject;
+		GameObject item = Instantiate (itemPrefab);
 		item.GetComponent<ListItem> ().nameText.text = name.Substring (name.LastIndexOf ('/') + 1);
 		item.GetComponent<ListItem> ().topGroup.alpha = 0;
 		item.GetComponent<ListItem> ().checkbox.color = new Color(255,255,255,0);
@@ -178,7 +178,6 @@ public class ListContainerController : MonoBehaviour {
 				} else {
 					//sdcard
 					//check if file exist first;
-					string folder = getFileFolder (name);
 					string fileName = getFileName (name);
 
 					string localPath = mediaBrowserController.mediaPath + "/" + fileName;
@@ -252,7 +251,7 @@ public class ListContainerController : MonoBehaviour {
         if (string.IsNullOrEmpty (www.error)) {
             Texture2D texture = new Texture2D(1, 1);
             Debug.Log ("texture width: " + texture.width + " height: " + texture.height);
-            GameObject imagePreview = GameObject.Instantiate(imagePreviewPrefab) as GameObject;
+            GameObject imagePreview = GameObject.Instantiate(imagePreviewPrefab);
 			ImagePreview preview = imagePreview.GetComponent<ImagePreview> ();
 			preview.texture = texture;
             if (mediaBrowserController.browserMode == MediaBrowserController.BrowserMode.SDCard)
@@ -372,19 +371,17 @@ public class ListContainerController : MonoBehaviour {
 			foreach (FtpFile file in ftpFiles) {
 				if (file.path.Equals (downloadPath)) {
 					//Download file;
-					string folder = getFileFolder (downloadPath);
-					string fileName = getFileName (downloadPath);
 					string videoPath = mediaBrowserController.mediaPath + "/" + file.name;
 					Debug.Log ("videoPath: " + videoPath + " sdcard path: " + file.name);
 					GameObject hudObj = GameObject.Instantiate(mediaBrowserController.hudWithActionPrefab);
-					Button actionButton = hudObj.GetComponentInChildren<Button> ();
+					Button cancelButton = hudObj.GetComponentInChildren<Button> ();
 					HUD hud = hudObj.GetComponent<HUD>();
 					hud.message = "";
 					hud.Show ();
 					FtpFile downloadFile = file;
 					CustomFtp ftp = new CustomFtp(App.JL_FTP_ADDRESS, App.JL_FTP_USER, App.JL_FTP_PASS);
 
-					actionButton.onClick.AddListener (delegate {
+					cancelButton.onClick.AddListener (delegate {
 						ftp.cancelDownload = true;
 					});
 
@@ -402,7 +399,7 @@ public class ListContainerController : MonoBehaviour {
 						if (suc) {
 
 							Looper.RunInMainThread (delegate {
-								actionButton.gameObject.SetActive (false);
+								cancelButton.gameObject.SetActive (false);
 								hud.message = I18n.Instance.s ("DownloadFinished");
 								hud.type = HUD.Type.Success;
 								hud.Hide (2);
@@ -411,7 +408,7 @@ public class ListContainerController : MonoBehaviour {
 							});
 						} else {
 							Looper.RunInMainThread (delegate {
-								actionButton.gameObject.SetActive (false);
+								cancelButton.gameObject.SetActive (false);
 								hud.message = I18n.Instance.s (ftp.cancelDownload ? "Canceled" : "Error");
 								hud.type = HUD.Type.Error;
 								hud.Hide (2);
