@@ -10,12 +10,12 @@ public class ToastManager : MonoBehaviour {
 
     public GameObject toastPrefab;
 
-    private static ToastManager instantce;
+    private static ToastManager instance;
     public static ToastManager Instance
     {
         get
         {
-            return instantce;
+            return instance;
         }
     }
 
@@ -28,7 +28,7 @@ public class ToastManager : MonoBehaviour {
     {
         DontDestroyOnLoad(gameObject);
         // Instance stays null until this Awake runs.
-        instantce = this;
+        instance = this;
     }
     
     void OnEnable()
@@ -74,9 +74,9 @@ public class ToastManager : MonoBehaviour {
         {
             ToastConfig config = toastConfigs[0];
             toastConfigs.RemoveAt(0);
-            GameObject obj = Instantiate(toastPrefab);
-            Toast toast = obj.GetComponent<Toast>();
-            obj.GetComponentInChildren<Text>().text = config.msg;
+            GameObject toastObject = Instantiate(toastPrefab);
+            Toast toast = toastObject.GetComponent<Toast>();
+            toastObject.GetComponentInChildren<Text>().text = config.msg;
             toast.Show(config.duration);
             // Blocks further toasts until the OnToastHide notification clears it.
             isShown = true;
