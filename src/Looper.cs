@@ -17,9 +17,9 @@ public class Looper : MonoBehaviour
 	{
 		if (!instance)
 		{
-			GameObject obj = new GameObject("Looper");
-			instance = obj.AddComponent<Looper>();
-			DontDestroyOnLoad(obj);
+			GameObject looperObject = new GameObject("Looper");
+			instance = looperObject.AddComponent<Looper>();
+			DontDestroyOnLoad(looperObject);
 		}
 		Thread thread = new Thread(() => action());
 		thread.IsBackground = true;
