@@ -15,7 +15,7 @@ public class NotificationCenter
     /// Maps each event name to its callbacks in registration order; a list is created on the first
     /// AddObserver for a name and is kept even after it becomes empty.
     /// </summary>
-    private Dictionary<string, List<Observer> > dicts = new Dictionary<string, List<Observer> >();
+    private Dictionary<string, List<Observer> > observersByName = new Dictionary<string, List<Observer> >();
 
     public NotificationCenter()
     {
@@ -41,14 +41,14 @@ public class NotificationCenter
     public Observer AddObserver(string name , Observer observer)
     {
         List<Observer> list = null;
-        if (dicts.ContainsKey(name))
+        if (observersByName.ContainsKey(name))
         {
-            list = dicts[name];
+            list = observersByName[name];
         }
         if (list == null)
         {
             list = new List<Observer>();
-            dicts[name] = list;
+            observersByName[name] = list;
         }
         // A delegate equal to one already listed, with the same method and target, is not added
         // again, so it runs once per Post.
@@ -64,9 +64,9 @@ public class NotificationCenter
     /// </summary>
     public Observer RemoveObserver(Observer observer)
     {
-        foreach(String eventName in dicts.Keys)
+        foreach(String eventName in observersByName.Keys)
         {
-            List<Observer> list = dicts[eventName];
+            List<Observer> list = observersByName[eventName];
             if(list.Contains(observer))
             {
                 list.Remove(observer);
@@ -77,7 +77,7 @@ public class NotificationCenter
 
     public void RemoveObserver(String eventName)
     {
-        dicts.Remove(eventName);
+        observersByName.Remove(eventName);
     }
 
     /// <summary>
@@ -87,16 +87,16 @@ public class NotificationCenter
     /// <param name="data">数据</param>
     public void Post(String name , System.Object data = null)
     {
-        if (dicts.ContainsKey(name))
+        if (observersByName.ContainsKey(name))
         {
-            List<Observer> list = dicts[name];
+            List<Observer> list = observersByName[name];
             if(list != null)
             {
                 // Callbacks run in registration order; one that adds or removes observers for this
                 // same event while running makes the List enumeration throw.
-                foreach(Observer n in list)
+                foreach(Observer observer in list)
                 {
-                    n(name , data);
+                    observer(name , data);
                 }
             }
         }
