@@ -31,7 +31,7 @@ public class Drone : MonoBehaviour {
     }
 
     private Rigidbody rigidBody;
-    private float blanceF;
+    private float balanceForce;
     public AudioSource audioLoopSource;
     public AudioSource audioHitGrassSource;
     public ParticleSystem smokeParticle;
@@ -43,7 +43,7 @@ public class Drone : MonoBehaviour {
         Debug.Log("Gravity " + Physics.gravity.y);
         // Thrust that exactly cancels the weight; gravity's y is negative, so for mass 1 and
         // gravity -9.81 this is 9.81.
-        blanceF = rigidBody.mass * -Physics.gravity.y;
+        balanceForce = rigidBody.mass * -Physics.gravity.y;
         // Replaces whatever was assigned in the Inspector with the AudioSource on this object.
         audioLoopSource = GetComponent<AudioSource>();
     }
@@ -66,14 +66,14 @@ public class Drone : MonoBehaviour {
     public Transform terrainTransform;
     public void SendSignal(SYSAREN_Protocol protocol)
     {
-        float balanceF = this.blanceF * 2;
+        float fullThrottleForce = this.balanceForce * 2;
         //处理升降
-        float f = protocol.THR * 1f / 255;
+        float throttle = protocol.THR * 1f / 255;
         // THR 0..255 maps to 0..2 times the weight, so about 128 hovers and 255 gives a net lift
         // equal to the weight.
-        float force = f * balanceF;
+        float force = throttle * fullThrottleForce;
         rigidBody.AddForce(Vector3.up * force);
-        audioLoopSource.volume = f;
+        audioLoopSource.volume = throttle;
 
         if (force>0)
         {
@@ -121,7 +121,7 @@ public class Drone : MonoBehaviour {
             {
                 vPercent = 0;
             }
-            float forceMag = blanceF * 0.5f;
+            float forceMag = balanceForce * 0.5f;
             Vector3 v = new Vector3(vPercent * forceMag, 0, 0);
             Vector3 h = new Vector3(0, 0, hPercent * forceMag);
 
