@@ -58,10 +58,10 @@ public class MoveOnPath : MonoBehaviour {
         if (onMoveStarted != null) {
             onMoveStarted.Invoke ();
         }
-        RectTransform transform = GetComponent<RectTransform> ();
+        RectTransform rectTransform = GetComponent<RectTransform> ();
         for (int i = 0; i < points.Length; i++) {
             Vector2 pos = points[i];
-            transform.anchoredPosition = pos;
+            rectTransform.anchoredPosition = pos;
             if (onMoveUpdate != null) {
                 onMoveUpdate.Invoke (pos);
             }
@@ -76,22 +76,22 @@ public class MoveOnPath : MonoBehaviour {
     }
 
     List<Vector2> insertPoints (List<Vector2> points) {
-        List<Vector2> newpoint = new List<Vector2> ();
-        newpoint.Add (points[0]);
+        List<Vector2> newPoints = new List<Vector2> ();
+        newPoints.Add (points[0]);
         for (int i = 1; i < points.Count; i++) {
             Vector2 p1 = points[i - 1];
             Vector2 p2 = points[i];
             Vector2 mid = new Vector2 ((p1.x + p2.x) / 2.0f, (p1.y + p2.y) / 2.0f);
-            newpoint.Add (mid);
-            newpoint.Add (p2);
+            newPoints.Add (mid);
+            newPoints.Add (p2);
         }
 
-        return newpoint;
+        return newPoints;
     }
 
     public void OnPathEnded () {
-        List<Vector2> ps = lineRender.Points;
-        if (ps.Count < 4) {
+        List<Vector2> points = lineRender.Points;
+        if (points.Count < 4) {
             Hide ();
             if (onMoveEnded != null) {
                 onMoveEnded.Invoke ();
@@ -100,11 +100,10 @@ public class MoveOnPath : MonoBehaviour {
         }
 
         for (int i = 0; i < pointScale; i++) {
-            ps = insertPoints (ps);
+            points = insertPoints (points);
         }
 
-        Vector2 [] pss = ps.ToArray ();
-        moveCoroutine = StartCoroutine (move (pss));
+        moveCoroutine = StartCoroutine (move (points.ToArray ()));
     }
 
     public void OnPathStated () {
