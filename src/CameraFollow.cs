@@ -15,33 +15,33 @@ public class CameraFollow : MonoBehaviour {
 		camera = GetComponent<Camera>();
 		Debug.Log ("pixel width: " + camera.pixelWidth);
 		Debug.Log ("pixel height: " + camera.pixelHeight);
-		Vector3 fv = camera.WorldToViewportPoint(following.position);
-		Debug.Log ("x " + fv.x + " y " + fv.y + " z " + fv.z);
+		Vector3 followingViewportPoint = camera.WorldToViewportPoint(following.position);
+		Debug.Log ("x " + followingViewportPoint.x + " y " + followingViewportPoint.y + " z " + followingViewportPoint.z);
 
-		Vector3 vp = new Vector3(fv.x, fv.y, fv.z);
+		Vector3 vp = new Vector3(followingViewportPoint.x, followingViewportPoint.y, followingViewportPoint.z);
 		Vector3 worldPoint = camera.ViewportToWorldPoint(vp);
 		transform.LookAt(worldPoint);
 	}
 
 	void Update () {
 		
-		Vector3 fv = camera.WorldToViewportPoint(following.position);
+		Vector3 followingViewportPoint = camera.WorldToViewportPoint(following.position);
 		float yOffset = 0;
 		float xOffset = 0;
 		float zOffset = 0;
-		if (fv.y > 0.7f) {
-			yOffset = fv.y - 0.7f;
-		} else if (fv.y < 0.3f) {
-			yOffset = fv.y - 0.3f;
+		if (followingViewportPoint.y > 0.7f) {
+			yOffset = followingViewportPoint.y - 0.7f;
+		} else if (followingViewportPoint.y < 0.3f) {
+			yOffset = followingViewportPoint.y - 0.3f;
 		}
 
-		if (fv.x > 0.6f) {
-			xOffset = fv.x - 0.6f;
-		} else if (fv.x < 0.4f) {
-			xOffset = fv.y - 0.4f;
+		if (followingViewportPoint.x > 0.6f) {
+			xOffset = followingViewportPoint.x - 0.6f;
+		} else if (followingViewportPoint.x < 0.4f) {
+			xOffset = followingViewportPoint.y - 0.4f;
 		}
 
-		Vector3 vp = new Vector3(fv.x, 0.5f + yOffset, fv.z);
+		Vector3 vp = new Vector3(followingViewportPoint.x, 0.5f + yOffset, followingViewportPoint.z);
 		Vector3 worldPoint = camera.ViewportToWorldPoint(vp);
 		transform.LookAt(worldPoint);
 
