@@ -45,11 +45,9 @@ public class CameraFollow : MonoBehaviour {
 		Vector3 worldPoint = camera.ViewportToWorldPoint(vp);
 		transform.LookAt(worldPoint);
 
-		Vector3 dis = transform.position - following.position;
-		float distance = dis.magnitude;
+		float distance = (transform.position - following.position).magnitude;
 
-		float fieldView = Mathf.Lerp (minFieldView, maxFieldView, distanceToStartScale / distance);
-		camera.fieldOfView = fieldView;
+		camera.fieldOfView = Mathf.Lerp (minFieldView, maxFieldView, distanceToStartScale / distance);
 	}
 
 }
