@@ -121,7 +121,7 @@ public class NotRightWifiController : MonoBehaviour {
 	}
 
 	void UpdateUI(){
-		HardwardType hardware = DetectHardware ();
+		DetectHardware ();
 		if (checkWifi ()) {
 			buttonGroup.SetActive (false);
 			playButton.gameObject.SetActive (true);
