@@ -628,8 +628,6 @@ public class HDControlController : MonoBehaviour
 
     public void ShowViews()
     {
-        int hide = PlayerPrefs.GetInt("hide_control");
-
         if (controlWrapper.gameObject.activeSelf == false)
         {
             topBarGroup.alpha = 1;
