@@ -54,7 +54,7 @@ public class AudioManager : MonoBehaviour
 		turnSource.Play();
 	}
 
-	public void PlayerShutter()
+	public void PlayShutter()
 	{
 		shutterSource.Play();
 	}

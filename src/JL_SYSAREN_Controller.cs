@@ -927,7 +927,7 @@ public class JL_SYSAREN_Controller : ProtocolController
     {
         base.OnPhotoClick(button);
 
-        AudioManager.Instance.PlayerShutter();
+        AudioManager.Instance.PlayShutter();
         if (remoteDevice.sdCardState.Equals(JLCommon.ARGS_SDCARD_ONLINE))
         {
             remoteDevice.SDCardTakePhoto(msg =>
