@@ -13,8 +13,8 @@ public class CustomFtp
 	private string user;
 	private string pass;
 
-	private CustomFtpRequest ftpRequest = null;
-	private CustomFtpResponse ftpResponse = null;
+	private FtpWebRequest ftpRequest = null;
+	private FtpWebResponse ftpResponse = null;
 
 	private Stream ftpStream = null;
 
@@ -31,7 +31,7 @@ public class CustomFtp
 		pass = password;
 	}
 
-	private void prepareRequest (CustomFtpRequest request)
+	private void prepareRequest (FtpWebRequest request)
 	{
 		//连接
 		if (!string.IsNullOrEmpty (user)) {
@@ -53,13 +53,13 @@ public class CustomFtp
 	public FtpFile[] list (string path)
 	{
 		try {
-			ftpRequest = new CustomFtpRequest (_resolve (path));
+			ftpRequest = (FtpWebRequest)FtpWebRequest.Create (_resolve (path));
 			
 			prepareRequest (ftpRequest);
 			
 			ftpRequest.Method = "LIST";
 			
-			ftpResponse = ftpRequest.GetResponse ();
+			ftpResponse = (FtpWebResponse)ftpRequest.GetResponse ();
 			
 			//4.获取到一个Stream对象，该对象包含了FTP中当前目录的目录和文件信息
 			ftpStream = ftpResponse.GetResponseStream ();
@@ -149,14 +149,14 @@ public class CustomFtp
 		try {
 			Debug.Log ("下载文件: " + file.name);
 			cancelDownload = false;
-			ftpRequest = new CustomFtpRequest (_resolve (file.path));
+			ftpRequest = (FtpWebRequest)FtpWebRequest.Create (_resolve (file.path));
 			
 			prepareRequest (ftpRequest);
 			
 			//指定执行什么命令
 			ftpRequest.Method = "RETR";
 			
-			ftpResponse = ftpRequest.GetResponse ();
+			ftpResponse = (FtpWebResponse)ftpRequest.GetResponse ();
 			
 			ftpStream = ftpResponse.GetResponseStream ();
 			
@@ -222,14 +222,14 @@ public class CustomFtp
     {
         try
         {
-            ftpRequest = new CustomFtpRequest(_resolve(file.path));
+            ftpRequest = (FtpWebRequest)FtpWebRequest.Create(_resolve(file.path));
 
             prepareRequest(ftpRequest);
 
             //指定执行什么命令
             ftpRequest.Method = "RETR";
 
-            ftpResponse = ftpRequest.GetResponse();
+            ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
 
             ftpStream = ftpResponse.GetResponseStream();
 
@@ -356,7 +356,7 @@ public class CustomFtp
 	{
 		Debug.Log ("删除文件: " + deleteFile);
 		try {
-			ftpRequest = new CustomFtpRequest (_resolve (deleteFile));
+			ftpRequest = (FtpWebRequest)FtpWebRequest.Create (_resolve (deleteFile));
 			//连接
 			if (!string.IsNullOrEmpty (user)) {
 				ftpRequest.Credentials = new NetworkCredential (user, pass);
@@ -370,7 +370,7 @@ public class CustomFtp
 			
 			ftpRequest.Method = "DELE";
 			
-			ftpResponse = ftpRequest.GetResponse ();
+			ftpResponse = (FtpWebResponse)ftpRequest.GetResponse ();
 			
 			ftpResponse.Close ();
 			

@@ -277,7 +277,9 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 						w.WriteLine("226 done");
 					}
 					else
-						w.WriteLine(l.StartsWith("PASV") ? $"227 (127,0,0,1,{port >> 8},{port & 255})" : "200 ok");
+						w.WriteLine(l.StartsWith("PASV") ? $"227 (127,0,0,1,{port >> 8},{port & 255})"
+							: l.StartsWith("USER") ? "331 password" : l.StartsWith("PASS") ? "230 logged in"
+							: l.StartsWith("PWD") ? "257 \"/\"" : "200 ok");
 				w.WriteLine("221 bye");
 			}
 			control.Stop();
