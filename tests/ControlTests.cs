@@ -120,7 +120,7 @@ public class ControlTests : IDisposable
 	static string[] Toasts() => Scene.Toasts();
 	static Vector2 Pos(GameObject go) => ((RectTransform)go.transform).anchoredPosition;
 
-	[Fact] // job 1: entering wires the JieLi parts, connects, asks the statuses, verifies and sends the SYSAREN frame
+	[Fact] // Entering wires the JieLi parts, connects, asks the statuses, verifies and sends the SYSAREN frame
 	public void EnteringConnectsVerifiesAndSendsTheFrame()
 	{
 		Enter(verify: true);
@@ -158,7 +158,7 @@ public class ControlTests : IDisposable
 		Assert.True(EngineHost.HasQuit);
 	}
 
-	[Fact] // job 2: speed, trims, static-height commands, flip, head-less, return, gyro, gravity and right-hand mode shape the frame
+	[Fact] // Speed, trims, static-height commands, flip, head-less, return, gyro, gravity and right-hand mode shape the frame
 	public void FlyingControlsShapeTheFrame()
 	{
 		Enter(setup: () => { PlayerPrefs.SetInt(FYDUIState.PREF_AUTO_SAVE_PARAMETERS, 1); PlayerPrefs.SetInt(FYDUIState.PREF_ELE_SEEKBAR_VALUE, -2); });
@@ -224,7 +224,7 @@ public class ControlTests : IDisposable
 		Assert.False(cc.uiLineRenderer.rightAreaDraw);
 	}
 
-	[Fact] // job 3: a photo goes to the camera's card (photo mode first) with a toast, else to the phone's media folder
+	[Fact] // A photo goes to the camera's card (photo mode first) with a toast, else to the phone's media folder
 	public void PhotoGoesToTheCardOrThePhone()
 	{
 		Enter(setup: () => JLCamera.SdCardState = JLCommon.ARGS_SDCARD_ONLINE);
@@ -242,7 +242,7 @@ public class ControlTests : IDisposable
 		Assert.Contains(I18n.Instance.s("takephotoSuccess"), Toasts());
 	}
 
-	[Fact] // job 4: recording on the card (video mode first) or to an AVI on the phone, with the indicator's time
+	[Fact] // Recording on the card (video mode first) or to an AVI on the phone, with the indicator's time
 	public void RecordOnTheCardOrThePhone()
 	{
 		Enter(setup: () => { JLCamera.SdCardState = JLCommon.ARGS_SDCARD_ONLINE; JLCamera.DeviceMode = JLCommon.ARGS_PHOTO_MODE; });
@@ -268,7 +268,7 @@ public class ControlTests : IDisposable
 		Assert.Equal((46, 640), (avi.Value.frames, avi.Value.width));
 	}
 
-	[Fact] // job 5: the stream opens with the saved quality and size; preview, reverse, VR and the size button
+	[Fact] // The stream opens with the saved quality and size; preview, reverse, VR and the size button
 	public void LiveViewOpensTogglesTurnsSplitsAndResizes()
 	{
 		Enter(setup: () => { PlayerPrefs.SetString("JL_VideoQuality", JLCommon.ARGS_RT_STREAM_OPEN_SD); PlayerPrefs.SetString("JL_SizeMode", JLCommon.ARGS_RT_STREAM_720P); });
@@ -298,7 +298,7 @@ public class ControlTests : IDisposable
 		Assert.False(cc.sizeModeButton.gameObject.activeSelf);
 	}
 
-	[Fact] // job 6: a drawn path moves the little drone and steers the right stick; stop or hiding the controls ends drawing
+	[Fact] // A drawn path moves the little drone and steers the right stick; stop or hiding the controls ends drawing
 	public void DrawnPathSteersUntilStopOrHide()
 	{
 		Enter(setup: () => PlayerPrefs.SetInt(FYDUIState.PREF_STATIC_HEIGHT_MODE, 1));
@@ -327,7 +327,7 @@ public class ControlTests : IDisposable
 		Assert.False(jl.drawingMode || line.gameObject.activeSelf);
 	}
 
-	[Fact] // job 7: the voice button toggles listening; each heard command runs
+	[Fact] // The voice button toggles listening; each heard command runs
 	public void VoiceCommandsRun()
 	{
 		Enter(setup: () => PlayerPrefs.SetInt(FYDUIState.PREF_STATIC_HEIGHT_MODE, 1));
@@ -347,7 +347,7 @@ public class ControlTests : IDisposable
 		Assert.False(SpeechRecognizer.Listening);
 	}
 
-	[Fact] // job 8: show / hide the controls (saved), the top bar fading after 5 s and back on a touch, the more menu
+	[Fact] // Show / hide the controls (saved), the top bar fading after 5 s and back on a touch, the more menu
 	public void ControlsHideAndTopBarFades()
 	{
 		Enter();
@@ -371,7 +371,7 @@ public class ControlTests : IDisposable
 		Assert.Equal((false, true), (cc.moreMenuGroup.activeSelf, cc.ELESeekbar.gameObject.activeSelf));
 	}
 
-	[Fact] // job 8: media and back keep the camera; a network change or regained focus reconnects, and only the live screen's frames go out; settings by camera kind, simulator
+	[Fact] // Media and back keep the camera; a network change or regained focus reconnects, and only the live screen's frames go out; settings by camera kind, simulator
 	public void NavigationAndReconnectsKeepOneSender()
 	{
 		Enter();
@@ -420,7 +420,7 @@ public class ControlTests : IDisposable
 		Assert.Equal("Simulator", SceneManager.GetActiveScene().name);
 	}
 
-	[Fact] // job 8: joining the Realtek camera's Wi-Fi on the JieLi screen loads the screen again, to make the Realtek parts
+	[Fact] // Joining the Realtek camera's Wi-Fi on the JieLi screen loads the screen again, to make the Realtek parts
 	public void JoiningTheRealtekWifiLoadsTheScreenAgain()
 	{
 		Enter();
@@ -430,7 +430,7 @@ public class ControlTests : IDisposable
 		Assert.True(left == null);
 	}
 
-	[Fact] // job 12 (UI parts): the no-control camera's Wi-Fi hides the control buttons; its JieLi controller still starts, so voice, VR and leaving run
+	[Fact] // The no-control camera's Wi-Fi hides the control buttons; its JieLi controller still starts, so voice, VR and leaving run
 	public void NoControlWifiHidesTheControlButtons()
 	{
 		foreach (var wifi in new[] { "wifi_camera_01", App.VALLATRO_NO_CONTROL_WIFI_NAME })

@@ -83,7 +83,7 @@ public class HDControlTests
 		return hd;
 	}
 
-	[Fact] // job 1: HD control
+	[Fact] // HD control
 	public void HdControlOnOffCardRecordBottomPanelAndFullScreen()
 	{
 		using var cam = Camera();
@@ -151,7 +151,7 @@ public class HDControlTests
 
 	static string Label(Button b) => b.GetComponentInChildren<Text>().text;
 
-	[Fact] // job 1: on the Realtek camera's Wi-Fi (named in capitals) the HD screen makes the Realtek module, not the JieLi one
+	[Fact] // On the Realtek camera's Wi-Fi (named in capitals) the HD screen makes the Realtek module, not the JieLi one
 	public void HdControlOnTheRealtekWifiMakesTheRealtekModule()
 	{
 		var hd = HD("IPCAM_01");
@@ -160,7 +160,7 @@ public class HDControlTests
 		hd.transform.parent.gameObject.SetActive(false);
 	}
 
-	[Fact] // job 2: the video test screen
+	[Fact] // The video test screen
 	public void VideoScreenStreamsCyclesQualityAndSizeAndSendsTheFlyCommand()
 	{
 		var canvas = Scene.Reset();
@@ -209,7 +209,7 @@ public class HDControlTests
 		Assert.Contains("\n" + JLCommon.CMD_RT_STREAM_OPEN + " ", v.msgText.text);
 	}
 
-	[Fact] // job 3: HNVerification over CustomDataClient
+	[Fact] // HNVerification over CustomDataClient
 	public void HnVerificationAnswersTheCameraAndFinishesOnTheCheckedEcho()
 	{
 		using var cam = Camera();

@@ -100,7 +100,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		EngineHost.Frame();
 	}
 
-	[Fact] // Job 1: the media folders are made, the counts shown, and each list slides in with one item per file.
+	[Fact] // The media folders are made, the counts shown, and each list slides in with one item per file.
 	public void PhoneFilesAreCountedAndListed()
 	{
 		Open(false, new[] { "a.jpg", "B.JPG", "c.avi", "d.mp4", "e.txt" });
@@ -118,7 +118,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.Equal(new[] { "c.avi", "d.mp4" }, Names);
 	}
 
-	[Fact] // Job 2: a tapped photo opens in the viewer; export copies it to the gallery; delete removes it, closes the viewer, recounts.
+	[Fact] // A tapped photo opens in the viewer; export copies it to the gallery; delete removes it, closes the viewer, recounts.
 	public void PhotoViewerExportsAndDeletes()
 	{
 		Open(false, new[] { "a.jpg", "b.jpg" });
@@ -142,7 +142,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.Equal(new[] { "b.jpg" }, Names);
 	}
 
-	[Fact] // Job 3: the video player: times, slider, seek, play / pause / reload, scale, fading controls, back.
+	[Fact] // The video player: times, slider, seek, play / pause / reload, scale, fading controls, back.
 	public void VideoPlayerPlaysSeeksScalesAndStops()
 	{
 		Open(false, new[] { "v.avi" });
@@ -198,7 +198,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.Equal(0, GameObject.Find("VideoPlayCanvas").GetComponent<Canvas>().sortingOrder);
 	}
 
-	[Fact] // Job 4: edit mode shows the check boxes, taps select, delete asks first; cancel keeps all, confirm deletes and recounts.
+	[Fact] // Edit mode shows the check boxes, taps select, delete asks first; cancel keeps all, confirm deletes and recounts.
 	public void EditModeDeletesTheSelectedFilesOnConfirm()
 	{
 		Open(false, new[] { "a.jpg", "b.jpg", "c.jpg" });
@@ -231,7 +231,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.Equal(S("Edit"), list.actionButton.GetComponentInChildren<Text>().text);
 	}
 
-	[Fact] // Job 5: the card's photos are listed over FTP, those not on the phone downloaded; the viewer shows them without delete.
+	[Fact] // The card's photos are listed over FTP, those not on the phone downloaded; the viewer shows them without delete.
 	public void CardPhotosAreDownloadedListedAndViewed()
 	{
 		Open(true, new[] { "IMG_0002.JPG" }, "IMG_0001.JPG", "IMG_0002.JPG", "VID_0001.AVI");
@@ -288,7 +288,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		return "ftp://127.0.0.1:" + ((IPEndPoint)control.LocalEndpoint).Port + "/";
 	}
 
-	[Fact] // Job 5: a listing with ls's "total" line: the HUD goes and the list shows the card's entries.
+	[Fact] // A listing with ls's "total" line: the HUD goes and the list shows the card's entries.
 	public void CardListingWithTotalLineIsShown()
 	{
 		Open(true, new string[0]);
@@ -305,7 +305,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		}
 	}
 
-	[Fact] // Job 6: card videos get thumbnails; a tap asks to download, the HUD shows it done, it then plays from the phone; delete goes over FTP.
+	[Fact] // Card videos get thumbnails; a tap asks to download, the HUD shows it done, it then plays from the phone; delete goes over FTP.
 	public void CardVideosDownloadOnRequestPlayAndDelete()
 	{
 		Open(true, new string[0], "VID_0001.AVI", "IMG_0001.JPG");
@@ -336,7 +336,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(player.ijkPlayer.IsPlaying());
 	}
 
-	[Fact] // Job 6: the download HUD shows the percentage; its button cancels and removes the partial file.
+	[Fact] // The download HUD shows the percentage; its button cancels and removes the partial file.
 	public void CardVideoDownloadCanBeCanceled()
 	{
 		Open(true, new string[0]);
@@ -355,7 +355,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.False(hud);
 	}
 
-	[Fact] // Job 6: a video gone from the card: its download and its delete end in an error, not done.
+	[Fact] // A video gone from the card: its download and its delete end in an error, not done.
 	public void CardVideoGoneShowsAnError()
 	{
 		Open(true, new string[0], "VID_0003.AVI");
@@ -378,7 +378,7 @@ public class MediaBrowserTests : IClassFixture<FtpFixture>, IDisposable
 		Assert.Equal(S("Error"), hud.message);
 	}
 
-	[Fact] // Job 7: the camera's card state shows or hides the card entries; with the card offline its buttons say so by a toast.
+	[Fact] // The camera's card state shows or hides the card entries; with the card offline its buttons say so by a toast.
 	public void CardStateShowsOrHidesTheCardEntries()
 	{
 		Open(true, new string[0]);

@@ -23,7 +23,7 @@ public class NavigationTests
 		return go.AddComponent<T>();
 	}
 
-	[Fact] // job 2
+	[Fact]
 	public void StartScreenOpensEachSceneAndBackReturnsThere()
 	{
 		Scene.Reset();
@@ -75,7 +75,7 @@ public class NavigationTests
 		Assert.True(EngineHost.HasQuit);
 	}
 
-	[Fact] // job 3
+	[Fact]
 	public void YtylStartScreenSwitchTitleScenesAndQuit()
 	{
 		Scene.Reset();

@@ -98,7 +98,7 @@ public class RealtekTests : IDisposable
 	static void Wait(float seconds) => EngineHost.RunUntil(() => false, seconds);
 	static void Tap(Button b) => b.onClick.Invoke();
 
-	[Fact] // job 1: Realtek parts wired, clock set, digest reused, control frames with the sticks, at most maxSendCount, none paused or off its Wi-Fi
+	[Fact] // Realtek parts wired, clock set, digest reused, control frames with the sticks, at most maxSendCount, none paused or off its Wi-Fi
 	public void ControlFramesGoToTheRealtekCamera()
 	{
 		Enter();
@@ -146,7 +146,7 @@ public class RealtekTests : IDisposable
 		Assert.Equal(0, Sent());
 	}
 
-	[Fact] // job 2: photo and record into the phone's media folder, card recording rule, live view over RTSP, preview, reverse, VR
+	[Fact] // Photo and record into the phone's media folder, card recording rule, live view over RTSP, preview, reverse, VR
 	public void PhotoRecordAndLiveView()
 	{
 		Enter();
@@ -197,7 +197,7 @@ public class RealtekTests : IDisposable
 		Assert.Single(Directory.GetFiles(device.GetMediaPath(), "*.avi"));
 	}
 
-	[Fact] // job 3: stream, firmware and soft-AP settings read into the screen; each change set with success, failure (refused or a server error) or timeout; voice and delay saved
+	[Fact] // Stream, firmware and soft-AP settings read into the screen; each change set with success, failure (refused or a server error) or timeout; voice and delay saved
 	public void RealtekSettingsReadAndSet()
 	{
 		(camera.Resolution, camera.Fps, camera.BitRate, camera.FwVersion, camera.Channel, camera.Protocol) = ("720x480", 20, 786432, "2.1.0", 6, 1);
@@ -242,7 +242,7 @@ public class RealtekTests : IDisposable
 		Assert.True(EngineHost.RunUntil(() => camera.Protocol == 0));
 	}
 
-	[Fact] // job 4: the firmware goes up in 64 KB slices with the percentage and slider, then the burning step, then the cover hides; a failed slice hides it with the error
+	[Fact] // The firmware goes up in 64 KB slices with the percentage and slider, then the burning step, then the cover hides; a failed slice hides it with the error
 	public void FirmwareUpdateUploadsThenBurns()
 	{
 		var s = Settings();
@@ -273,7 +273,7 @@ public class RealtekTests : IDisposable
 		}
 	}
 
-	[Fact] // job 5: the JieLi settings scene on a Realtek Wi-Fi shows the camera's channel; a change sets it, reboots and returns to the start
+	[Fact] // The JieLi settings scene on a Realtek Wi-Fi shows the camera's channel; a change sets it, reboots and returns to the start
 	public void JieLiSettingsSetRealtekChannel()
 	{
 		var s = Scene.Object("NativeHelper", Fresh(), typeof(NativeHelper), typeof(SettingController)).GetComponent<SettingController>();

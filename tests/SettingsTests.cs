@@ -25,7 +25,7 @@ public class SettingsTests
 		return s;
 	}
 
-	// Job 1: the JieLi settings show and save the user's choices
+	// The JieLi settings show and save the user's choices
 	[Fact]
 	public void JieLiSettingsShowAndSaveChoices()
 	{

@@ -47,7 +47,7 @@ public class SimulatorTests
 
 	static void Press(Joystick stick, float x, float y) => stick.OnPointerDown(new PointerEventData { position = new Vector2(x * 50, y * 50) });
 
-	// Job 2: the sticks fly the drone; labels, range warning, Reset and Back
+	// The sticks fly the drone; labels, range warning, Reset and Back
 	[Fact]
 	public void SticksFlyTheDrone()
 	{
@@ -110,7 +110,7 @@ public class SimulatorTests
 		Assert.Equal("NotRightWifiScene", SceneManager.GetActiveScene().name);
 	}
 
-	// Job 3: the camera keeps the drone in view and widens as it comes closer; the propeller turns 10° a step
+	// The camera keeps the drone in view and widens as it comes closer; the propeller turns 10° a step
 	[Fact]
 	public void CameraFollowsAndPropellerTurns()
 	{

@@ -26,7 +26,7 @@ public class StartScreenTests
 		Assert.Equal("HomeNet", App.currentWifiName);
 	}
 
-	[Fact] // job 1: focus refresh, Realtek name, link speed
+	[Fact] // Focus refresh, Realtek name, link speed
 	public void RealtekNameShowsPlayOnFocusAndLinkSpeedRefreshes()
 	{
 		Scene.Reset();

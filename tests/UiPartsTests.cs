@@ -22,7 +22,7 @@ public class UiPartsTests
 
 	static PointerEventData At(float x, float y) => new PointerEventData { position = new Vector2(x, y) };
 
-	[Fact] // job 4
+	[Fact]
 	public void ToastsShowOneAtATimeUnderTheCanvas()
 	{
 		Scene.Reset();
@@ -44,7 +44,7 @@ public class UiPartsTests
 		Assert.Equal("", shown());
 	}
 
-	[Fact] // job 5
+	[Fact]
 	public void HudShowsMessageAndIconThenHides()
 	{
 		var canvas = Scene.Reset();
@@ -79,7 +79,7 @@ public class UiPartsTests
 		Assert.False(other);
 	}
 
-	[Fact] // job 6
+	[Fact]
 	public void NotificationCenterCallsObserversInOrderUntilRemoved()
 	{
 		var center = NotificationCenter.Instance;
@@ -98,7 +98,7 @@ public class UiPartsTests
 		Assert.Equal(new[] { "a1", "b1", "b2" }, got);
 	}
 
-	[Fact] // job 7
+	[Fact]
 	public void SwitchFlipsMovesThumbAndRaisesItsState()
 	{
 		var canvas = Scene.Reset();
@@ -120,7 +120,7 @@ public class UiPartsTests
 		Assert.Equal("Yes", custom.text.text);
 	}
 
-	[Fact] // job 8
+	[Fact]
 	public void JoystickScalesClampsAndBounces()
 	{
 		var canvas = Scene.Reset();
@@ -154,7 +154,7 @@ public class UiPartsTests
 		Assert.Equal(new Vector2(0.5f, 0), stick.inputVector);
 	}
 
-	[Fact] // job 9
+	[Fact]
 	public void HoldButtonsRepeatAndReportPresses()
 	{
 		var canvas = Scene.Reset();
@@ -207,7 +207,7 @@ public class UiPartsTests
 		Assert.Equal(new[] { "touch down", "slider down", "touch up", "slider up" }, log);
 	}
 
-	[Fact] // job 10
+	[Fact]
 	public void ListViewPlacesItemsInSquareCellsAndClears()
 	{
 		var canvas = Scene.Reset();
@@ -240,7 +240,7 @@ public class UiPartsTests
 		Assert.Same(item.uncheckedImage, item.checkbox.sprite);
 	}
 
-	[Fact] // job 11
+	[Fact]
 	public void UmengHearsPauseResumeAndQuitAcrossScenes()
 	{
 		Scene.Reset();
