@@ -727,7 +727,7 @@ public class JL_SYSAREN_Controller : ProtocolController
             }
             else
             {
-                protocol.RUDD = 000;
+                protocol.RUDD = 0;
             }
         }
 
