@@ -263,6 +263,12 @@ public class RealtekRemoteDevice : MonoBehaviour
 
     public delegate void Finished(string error, string msg);
 
+    // A request went through: no request error, and the camera answered "succeed".
+    public static bool Succeeded(string error, string msg)
+    {
+        return string.IsNullOrEmpty(error) && (Json.Deserialize(msg) as Dictionary<string, object>)["status"].Equals("succeed");
+    }
+
     public void OnConnected()
     {
 

@@ -172,7 +172,7 @@ public class RealtekSettingController : MonoBehaviour {
   public void OnResolutionOptionChanged(int option) {
     Debug.Log ("option: " + option);
     remoteDevice.SetResolution(resolutions [option], delegate(string error, string msg) {
-      if (Succeeded(error, msg)) {
+      if (RealtekRemoteDevice.Succeeded(error, msg)) {
         Debug.Log("Success!");
         Debug.Log(msg);
         HUDSuccess("设置成功");
@@ -186,7 +186,7 @@ public class RealtekSettingController : MonoBehaviour {
 
   public void OnFrameRateOptionChanged(int option) {
     remoteDevice.SetFrameRate(frameRates[option], delegate(string error, string msg) {
-      if (Succeeded(error, msg)) {
+      if (RealtekRemoteDevice.Succeeded(error, msg)) {
         Debug.Log("设置成功 " + msg);
         HUDSuccess("设置成功");
       } else {
@@ -199,7 +199,7 @@ public class RealtekSettingController : MonoBehaviour {
 
   public void OnBitRateOptionChanged(int option) {
     remoteDevice.SetBitRate(bitRates[option], delegate(string error, string msg) {
-      if (Succeeded(error, msg)) {
+      if (RealtekRemoteDevice.Succeeded(error, msg)) {
         Debug.Log("设置成功");
         HUDSuccess("设置成功");
       } else {
@@ -228,7 +228,7 @@ public class RealtekSettingController : MonoBehaviour {
   public void OnProtocolOptionChanged(int option) {
     softapInfo["protocol"] = option;
     remoteDevice.SetSoftApInfo(softapInfo, delegate(string error, string msg) {
-      if (Succeeded(error, msg)) {
+      if (RealtekRemoteDevice.Succeeded(error, msg)) {
         Debug.Log("设置成功");
         ShowToast("设置成功");
       } else {
@@ -270,11 +270,6 @@ public class RealtekSettingController : MonoBehaviour {
     if (hud != null) {
       HUDError ("设置超时");
     }
-  }
-
-  // A setting went through: no request error, and the camera answered "succeed".
-  private static bool Succeeded(string error, string msg) {
-    return string.IsNullOrEmpty(error) && (Json.Deserialize(msg) as Dictionary<string, object>)["status"].Equals("succeed");
   }
 
   private void HUDSuccess(string text) {

@@ -251,8 +251,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
 		});
 
 		remoteDevice.GetSDCardStatus(delegate(string error, string msg) {
-			Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;	
-			if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
+			if (RealtekRemoteDevice.Succeeded(error, msg))
 			{
 				isSDCardOnline = true;
 			}
@@ -805,8 +804,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
             remoteDevice.SetTime(delegate (string error, string msg) {
             });
 			remoteDevice.StartSDCardRecord(delegate(string error, string msg) {
-				Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-				if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
+				if (RealtekRemoteDevice.Succeeded(error, msg))
 				{
 					recodingGroup.SetActive(true);
 					isSDCardRecord = true;
@@ -821,8 +819,7 @@ public class Realtek_SYSAREN_Controller : ProtocolController
         {
             ShowStopRecordToast();
 			remoteDevice.FinishSDCardRecord(delegate(string error, string msg) {
-                Dictionary<string, object> result = MiniJSON.Json.Deserialize(msg) as Dictionary<string, object>;
-                if (string.IsNullOrEmpty(error) && result["status"].Equals("succeed"))
+                if (RealtekRemoteDevice.Succeeded(error, msg))
                 {
                     recodingGroup.SetActive(false);
                     isSDCardRecord = false;
