@@ -611,7 +611,8 @@ public class HDControlController : MonoBehaviour
             controlWrapper.alpha = 1;
             controlWrapper.gameObject.SetActive(true);
             bottomWrapper.gameObject.SetActive(true);
-            protocolController.isSend = true;
+            if (protocolController != null)
+                protocolController.isSend = true;
         }
         else
         {
@@ -619,7 +620,8 @@ public class HDControlController : MonoBehaviour
             controlWrapper.alpha = 0;
             controlWrapper.gameObject.SetActive(false);
             bottomWrapper.gameObject.SetActive(false);
-            protocolController.isSend = false;
+            if (protocolController != null)
+                protocolController.isSend = false;
         }
     }
     public void HideViews()
@@ -725,7 +727,8 @@ public class HDControlController : MonoBehaviour
         recordButton.gameObject.SetActive(true);
         if (protocolController != null)
             protocolController.pause = false;
-        protocolController.rtPlayControl.VRMode = false;
+        if (protocolController != null)
+            protocolController.rtPlayControl.VRMode = false;
     }
 
     IEnumerator StartSetOff()
@@ -735,6 +738,7 @@ public class HDControlController : MonoBehaviour
         controlWrapper.alpha = 0;
         controlWrapper.gameObject.SetActive(false);
         bottomWrapper.gameObject.SetActive(false);
-        protocolController.isSend = false;
+        if (protocolController != null)
+            protocolController.isSend = false;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -59,7 +60,7 @@ public class HDControlTests
 		var prefabs = new GameObject("Prefabs");
 		prefabs.SetActive(false);
 		Scene.ToastPrefab();
-		var go = new GameObject("HDControl");
+		var go = new GameObject("NativeHelper"); // as RealtekRemoteDevice finds the screen
 		go.SetActive(false);
 		go.transform.SetParent(canvas);
 		Scene.Fill(go.AddComponent<NativeHelper>());
@@ -151,13 +152,28 @@ public class HDControlTests
 
 	static string Label(Button b) => b.GetComponentInChildren<Text>().text;
 
-	[Fact] // On the Realtek camera's Wi-Fi (named in capitals) the HD screen makes the Realtek module, not the JieLi one
+	[Fact] // On the Realtek camera's Wi-Fi (named in capitals) the HD screen makes the Realtek module, not the JieLi one, and opens, switches On/Off and leaves full screen without a JieLi protocol controller
 	public void HdControlOnTheRealtekWifiMakesTheRealtekModule()
 	{
-		var hd = HD("IPCAM_01");
-		Assert.Equal(HardwardType.Realtek, App.hardware);
-		Assert.True(RealtekRemoteDevice.GetInstance() != null && JLRemoteDevice.GetInstance() == null);
-		hd.transform.parent.gameObject.SetActive(false);
+		var errors = new StringWriter();
+		var stderr = Console.Error;
+		Console.SetError(errors); // the engine logs what a frame or a coroutine throws
+		try
+		{
+			var hd = HD("IPCAM_01");
+			Assert.Equal(HardwardType.Realtek, App.hardware);
+			Assert.True(RealtekRemoteDevice.GetInstance() != null && JLRemoteDevice.GetInstance() == null);
+			EngineHost.Run(0.2f);
+			hd.OnOnOffbuttonClick();
+			Assert.Equal("On", hd.hideText.text);
+			hd.OnOnOffbuttonClick();
+			Assert.Equal("Off", hd.hideText.text);
+			hd.OnHideControlButtonClick();
+			hd.OnFullReturnButtonClick();
+			hd.transform.parent.gameObject.SetActive(false);
+		}
+		finally { Console.SetError(stderr); }
+		Assert.DoesNotContain("Exception", errors.ToString());
 	}
 
 	[Fact] // The video test screen
